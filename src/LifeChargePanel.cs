@@ -1,0 +1,185 @@
+using UnityEngine;
+using System.Collections;
+
+/// <summary>
+/// ライフチャージ画面
+/// </summary>
+public class LifeChargePanel : FullScreenPanelAbstract {
+    /// <summary>
+    /// 背景ボタン
+    /// </summary>
+    [SerializeField] 
+    public UIButton background;
+    
+    /// <summary>
+    /// ライフ回復ボタン
+    /// </summary>
+    [SerializeField]
+    public UIButton recoverLifeButton;
+
+    /// <summary>
+    /// ライフ回復ボタン価格部分
+    /// </summary>
+    [SerializeField]
+    public UILabel recoverLifeButtonPrice;
+
+    [SerializeField]
+    public UISprite recoverLifeInactiveLayer;
+
+    /// <summary>
+    /// ライフ最大値増加ボタン
+    /// </summary>
+    [SerializeField]
+    public UIButton increaseLifeMaxButton;
+
+    /// <summary>
+    /// ライフ最大値増加ボタンラベル
+    /// </summary>
+    [SerializeField]
+    public UILabel increaseLifeMaxButtonLabel;
+
+    /// <summary>
+    /// ライフ最大値増加ボタン価格部分
+    /// </summary>
+    [SerializeField]
+    public UILabel increaseLifeMaxButtonPrice;
+
+    [SerializeField]
+    public UISprite increaseLifeMaxInactiveLayer;
+
+    /// <summary>
+    /// 閉じるボタン
+    /// </summary>
+    [SerializeField]
+    public UIButton closeButton;
+
+    [SerializeField]
+    public Message message;
+
+    [SerializeField]
+    public LoadingPanel loadingPanel;
+
+    /// <summary>
+    /// 起動処理
+    /// </summary>
+    void Start () {
+        EventDelegate.Add(background.onClick, new EventDelegate.Callback(OnCloseButtonClick));
+        EventDelegate.Add(recoverLifeButton.onClick, new EventDelegate.Callback(OnRecoverLifeButtonClick));
+        EventDelegate.Add(increaseLifeMaxButton.onClick, new EventDelegate.Callback(OnIncreaseLifeMaxButtonClick));
+        EventDelegate.Add(closeButton.onClick, new EventDelegate.Callback(OnCloseButtonClick));
+        recoverLifeButtonPrice.text = string.Format("{0} COINS", 5);
+    }
+
+    /// <summary>
+    /// 更新処理
+    /// </summary>
+    void Update () {
+        var existRecoverLife = SavableSingleton<SaveDataManager>.Instance.Life < SavableSingleton<SaveDataManager>.Instance.lifeMax;
+        recoverLifeInactiveLayer.gameObject.SetActive(!existRecoverLife);
+        recoverLifeButton.enabled = existRecoverLife;
+    }
+
+    public void Show()
+    {
+        var existIncreaseLifeMax = SavableSingleton<SaveDataManager>.Instance.lifeMax < 9;
+        increaseLifeMaxInactiveLayer.gameObject.SetActive(!existIncreaseLifeMax);
+        increaseLifeMaxButton.enabled = existIncreaseLifeMax;
+        increaseLifeMaxButtonLabel.text = existIncreaseLifeMax ? string.Format("INCREASE\nMAX\n{0} to {1}", SavableSingleton<SaveDataManager>.Instance.lifeMax, SavableSingleton<SaveDataManager>.Instance.lifeMax + 1) : "MAXIMUM";
+        increaseLifeMaxButtonPrice.text = existIncreaseLifeMax ? string.Format("{0} COINS", 10) : "--";
+        base.Show();
+    }
+
+    /// <summary>
+    /// 終了ボタンを押した時の処理
+    /// </summary>
+    void OnCloseButtonClick()
+    {
+        UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+        base.Hide();
+    }
+
+    /// <summary>
+    /// ライフ回復ボタンを押した時のイベント
+    /// </summary>
+    void OnRecoverLifeButtonClick()
+    {
+        if (5 > SavableSingleton<SaveDataManager>.Instance.coin)
+        {
+            UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+            message.Show("NEED MORE COIN", null);
+            Hide();
+        }
+        else
+        {
+            StartCoroutine(RecoverLifeCoroutine());
+        }
+    }
+
+    /// <summary>
+    /// ライフ回復コルーチン
+    /// </summary>
+    /// <returns>コルーチン</returns>
+    IEnumerator RecoverLifeCoroutine()
+    {
+        loadingPanel.FadeIn();
+        yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Validate();
+
+        if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
+        {
+            SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
+            SavableSingleton<SaveDataManager>.Instance.coin -= 5;
+            SavableSingleton<SaveDataManager>.Instance.Save();
+
+            yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
+            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.RecoverLife, -5, string.Empty);
+            yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+            loadingPanel.FadeOut();
+            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            message.Show("LIFE RECOVERED", null);
+            Hide();
+        }
+    }
+
+    /// <summary>
+    /// ライフ上限増加ボタンを押したときに呼び出されるイベント
+    /// </summary>
+    void OnIncreaseLifeMaxButtonClick()
+    {
+        if (10 > SavableSingleton<SaveDataManager>.Instance.coin)
+        {
+            UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+            message.Show("NEED MORE COIN", null);
+            Hide();
+        }
+        else
+        {
+            StartCoroutine(IncreaseLifeMaxCoroutine());
+        }
+    }
+
+    /// <summary>
+    /// ライフ最大量増加コルーチン
+    /// </summary>
+    /// <returns>コルーチン</returns>
+    IEnumerator IncreaseLifeMaxCoroutine()
+    {
+        loadingPanel.FadeIn();
+        yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Validate();
+
+        if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
+        {
+            SavableSingleton<SaveDataManager>.Instance.lifeMax += 1;
+            SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
+            SavableSingleton<SaveDataManager>.Instance.coin -= 10;
+            SavableSingleton<SaveDataManager>.Instance.Save();
+
+            yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
+            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.IncreaseLifeMax, -10, string.Empty);
+            yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+            loadingPanel.FadeOut();
+            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            message.Show("LIFE MAX INCREASED", null);
+            Hide();
+        }
+    }
+}
