@@ -1,0 +1,62 @@
+using UnityEngine;
+using LitJson;
+
+/// <summary>
+/// A singleton kept locally through PlayerPrefs, one key per type, as JSON of its public fields and
+/// properties.
+/// </summary>
+public class SavableSingleton<T> where T : SavableSingleton<T>, new() {
+
+	protected static T instance;
+
+	/// <summary>
+	/// Set while the JSON is being written; upload callbacks on other threads wait on it before
+	/// changing the lists being written.
+	/// </summary>
+	protected volatile bool isSaving = false;
+
+	static string Key {
+		get {
+			return typeof(T).Name;
+		}
+	}
+
+	public static T Instance {
+		get {
+			if (instance == null) {
+				instance = Load ();
+			}
+			return instance;
+		}
+	}
+
+	static T Load () {
+		return PlayerPrefs.HasKey (Key) ? JsonMapper.ToObject<T> (PlayerPrefs.GetString (Key)) : new T ();
+	}
+
+	public void Save () {
+		isSaving = true;
+		try {
+			PlayerPrefs.SetString (Key, JsonMapper.ToJson (this));
+			PlayerPrefs.Save ();
+		} finally {
+			isSaving = false;
+		}
+	}
+
+	/// <summary>
+	/// Drops the stored copy and starts again from the defaults.
+	/// </summary>
+	public void Clear () {
+		PlayerPrefs.DeleteKey (Key);
+		PlayerPrefs.Save ();
+		instance = new T ();
+	}
+
+	/// <summary>
+	/// Drops the unsaved changes and takes the stored copy back.
+	/// </summary>
+	public void Reset () {
+		instance = Load ();
+	}
+}
