@@ -141,7 +141,10 @@ public static class Commands
 			var field = go.GetComponent<UnityEngine.UI.InputField>();
 			if (field != null) Debug.Log("  input  " + Path(go) + ": " + field.text.Replace("\n", "\\n"));
 			var button = go.GetComponent<UIButton>();
-			if (button != null && Touchable(go)) Debug.Log("  button " + Path(go) + (button.enabled ? "" : " (disabled)"));
+			var sprite = go.GetComponent<UISprite>();
+			var look = sprite != null && !string.IsNullOrEmpty(sprite.spriteName) ? " [" + sprite.spriteName + "]" : "";
+			if (button != null && Touchable(go)) Debug.Log("  button " + Path(go) + look + (button.enabled ? "" : " (disabled)"));
+			else if (button == null && label == null && look.Length > 0) Debug.Log("  sprite " + Path(go) + look);
 			var uButton = go.GetComponent<UnityEngine.UI.Button>();
 			if (uButton != null) Debug.Log("  button " + Path(go) + ": " + go.GetComponentInChildren<UnityEngine.UI.Text>()?.text);
 			var slider = go.GetComponent<UISlider>();

@@ -58,6 +58,11 @@ public static class Scenes
 			case "SocialLogin": Fill(Add<SocialLoginPanel>("socialLoginPanel")); break;
 			default: throw new ArgumentException("No scene called " + scene);
 		}
+		// Only the top screen, the social login and the stage start behind the loading panel.
+		if (scene == "S01Menu" || scene == "S20TRLite" || scene == "S99Development")
+		{
+			UnityEngine.Object.FindObjectOfType<LoadingPanel>().showOnLoad = false;
+		}
 	}
 
 	// Every scene has the sound effects and the shared dialogs.
@@ -127,6 +132,10 @@ public static class Scenes
 		var cell = new GameObject("songListCell");
 		Fill(cell.AddComponent<SongListCell>());
 		list.songListCellPrefab = Runtime.MakePrefab(cell);
+		list.scrollView = Create<UIScrollView>("scrollView", list.transform);
+		list.grid = Create<UIGrid>("grid", list.scrollView.transform);
+		list.grid.arrangement = UIGrid.Arrangement.Vertical;
+		list.grid.cellHeight = 80;
 		Fill(list);
 
 		// The viewport camera shows part of the song list (NGUI's UIViewport).
@@ -169,6 +178,7 @@ public static class Scenes
 		Fill(main.tutorialManager);
 		main.tutorialManager.gestureIconSprite = Create<UISprite>("gestureIconSprite", main.tutorialManager.gestureIcon.transform);
 		Fill(main);
+		main.bgm.clip = null;
 		main.stageClearPanel.bestScoreBar.transform.SetParent(main.stageClearPanel.container.transform);
 		foreach (var go in new[] { main.stageClearPanel.gameObject, main.tutorialClearPanel, main.gameOverPanel,
 			main.tutorialManager.gameObject, main.inputNoteAutomaticallyCharactor, main.disturbNoteCharactor,
@@ -341,7 +351,7 @@ public static class Scenes
 				if (f.GetValue(c) is UnityEngine.Object o && o) continue;
 				if (f.FieldType == typeof(GameObject))
 				{
-					f.SetValue(c, Create<Transform>(f.Name, c.transform).gameObject);
+					f.SetValue(c, Create<UISprite>(f.Name, c.transform).gameObject);
 				}
 				else if (typeof(Component).IsAssignableFrom(f.FieldType))
 				{

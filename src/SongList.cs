@@ -31,6 +31,8 @@ public class SongList : MonoBehaviour
         foreach (var song in SongListManager.Instance.songs.OrderBy(x => x.songNo))
         {
             var cell = NGUITools.AddChild(grid.gameObject, songListCellPrefab).GetComponent<SongListCell>();
+            // Named by number, so each song's cell can be told apart (and sorts in order).
+            cell.name = string.Format("song{0:00}", song.songNo);
             cell.SetSong(song, this);
         }
         grid.Reposition();
