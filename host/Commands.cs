@@ -97,10 +97,16 @@ public static class Commands
 	/// <summary>The visible object with that name, or whose path ends with that path.</summary>
 	public static GameObject Find(string name)
 	{
-		var found = Runtime.Objects.Where(go => IsVisible(go) && Touchable(go) && (go.name == name || Path(go).EndsWith("/" + name))).ToList();
+		var found = Runtime.Objects.Where(go => IsVisible(go) && Touchable(go) && (go.name == name || Path(go).EndsWith("/" + name) || Caption(go) == name)).ToList();
 		if (found.Count == 0) throw new ArgumentException("Nothing visible is called " + name + " (type 'show').");
 		if (found.Count > 1) throw new ArgumentException(name + " is ambiguous: " + string.Join(", ", found.Select(Path)));
 		return found[0];
+	}
+
+	// A uGUI button is known by the text it shows.
+	static string Caption(GameObject go)
+	{
+		return go.GetComponent<UnityEngine.UI.Button>() != null ? go.GetComponentInChildren<UnityEngine.UI.Text>()?.text : null;
 	}
 
 	// A disabled collider lets a tap fall through, as the touch screen would.

@@ -23,7 +23,6 @@ public static class Program
 		}) { IsBackground = true }.Start();
 
 		// Frames run on the clock while the player thinks; a command runs, then one frame.
-		Runtime.FrameSleepMilliseconds = 0;
 		while (!Runtime.QuitRequested)
 		{
 			if (lines.TryTake(out var command, 16))

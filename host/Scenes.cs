@@ -118,6 +118,7 @@ public static class Scenes
 			var button = Create<CoinChargeButton>("coinChargeButton" + (i + 1), coinGrid.transform);
 			button.gameObject.AddComponent<UISprite>();
 			button.gameObject.AddComponent<UIButton>();
+			Fill(button);
 		}
 		var detail = Add<SongDetailPanel>("songDetailPanel");
 		detail.gameStartButton = Create<UIButton>("gameStartButton", detail.transform);
@@ -135,7 +136,7 @@ public static class Scenes
 		list.scrollView = Create<UIScrollView>("scrollView", list.transform);
 		list.grid = Create<UIGrid>("grid", list.scrollView.transform);
 		list.grid.arrangement = UIGrid.Arrangement.Vertical;
-		list.grid.cellHeight = 80;
+		list.grid.cellHeight = 60;
 		Fill(list);
 
 		// The viewport camera shows part of the song list (NGUI's UIViewport).
@@ -190,6 +191,13 @@ public static class Scenes
 		{
 			go.SetActive(false);
 		}
+		// Placeholder art for what the player watches: the tutorial's pieces and the end-of-stage panels.
+		foreach (var go in new[] { main.tutorialClearPanel, main.gameOverPanel, main.lifeInfinityIcon, main.tutorialManager.nextButton,
+			main.tutorialManager.gestureIcon, main.tutorialManager.musicScoreAreaHigilighter, main.tutorialManager.controlAreaHigilighter,
+			main.tutorialManager.selectPartHighlighter, main.tutorialManager.pushNoteHighlighter })
+		{
+			go.GetComponent<UISprite>().spriteName = go.name;
+		}
 		var pause = Add<UIButton>("pauseButton");
 		EventDelegate.Add(pause.onClick, main.OnClickPauseButton);
 		Fill(Add<ScrollMessageManager>("scrollMessage"));
@@ -204,8 +212,7 @@ public static class Scenes
 		var mixer = new AudioMixer { name = "mixer" };
 		lite.instFaders = Enumerable.Range(0, Parts).Select(i => new AudioMixerGroup { name = "fader" + i, audioMixer = mixer }).ToArray();
 		Fill(lite);
-		var play = Create<TRLitePlayStartButton>("playButton", lite.transform);
-		play.gameObject.AddComponent<UIButton>();
+		var play = Create<UIButton>("playButton", lite.transform).gameObject.AddComponent<TRLitePlayStartButton>();
 		play.mainScript = lite;
 		var bpm = Create<UISlider>("bpmSlider", lite.transform);
 		bpm.value = 0.4f;
