@@ -126,7 +126,7 @@ public static class Scenes
 		Fill(detail);
 		detail.transform.localPosition = new Vector3(Screen.width, 0);
 		Create<SongDetailPanelBackground>("background", detail.transform).songDetailPanel = detail;
-		for (int i = 0; i < 10; i++) Create<RankingListCell>("rankingListCell" + (i + 1), detail.rankingPanel.grid.transform);
+		for (int i = 0; i < 10; i++) Fill(Create<RankingListCell>("rankingListCell" + (i + 1), detail.rankingPanel.grid.transform));
 
 		var list = Add<SongList>("songList");
 		list.transform.localPosition = new Vector3(100, 0);

@@ -124,9 +124,9 @@ public class TutorialManager : MonoBehaviour
                 iTween.ScaleFrom(gestureIconSprite.gameObject, iTween.Hash("x", 0.95F, "y", 0.95F, "looptype", "pingpong", "time", 0.25F));
                 yield return new WaitForSeconds(0.5F);
                 // Without isForce this call would be ignored, because this coroutine is still
-                // stored as running.
+                // stored as running. It ends here, so it does not clear the next step's coroutine.
                 NextStep(true);
-                break;
+                yield break;
 
             case Steps.HighlightMusicScore:
                 yield return new WaitForSeconds(1F);

@@ -46,6 +46,7 @@ public abstract class GameTest : IDisposable
 	public void Dispose()
 	{
 		Debug.Output = output;
+		lock (Log) File.WriteAllLines(Path.Combine(Path.GetTempPath(), "gametest-last.log"), Log);
 		Runtime.OnSound = null;
 		ParseClient.IsServerDown = false;
 		Soomla.Store.StoreInventory.IsPaidForTest = false;
@@ -204,6 +205,13 @@ public abstract class GameTest : IDisposable
 	{
 		Click("instKey" + part);
 		foreach (var s in steps) Click("trKey" + s);
+	}
+
+	/// <summary>Lives left, the last refill secondsAgo on the game's clock.</summary>
+	protected static void SetLife(int life, double secondsAgo = 0)
+	{
+		SaveDataManager.Instance.life = life;
+		SaveDataManager.Instance.lifeLastIncreased = StatusHolder.gameStartTime.AddSeconds(Time.realtimeSinceStartup - secondsAgo);
 	}
 
 	/// <summary>A song of the list playing the given stage JSON.</summary>

@@ -74,7 +74,8 @@ namespace Parse
 			return Guid.NewGuid().ToString("N").Substring(0, 10);
 		}
 
-		// One request to the server: on the thread pool, failing while the server is down.
+		// One request to the server: on the thread pool, failing while the server is down. The server
+		// answers one request at a time, each taking a millisecond, as answers come over a network.
 		internal static Task<T> Run<T>(Func<T> request)
 		{
 			return Task.Run(() => {
@@ -84,6 +85,7 @@ namespace Parse
 				}
 				lock (storeLock)
 				{
+					System.Threading.Thread.Sleep(1);
 					return request();
 				}
 			});
