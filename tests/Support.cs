@@ -46,7 +46,6 @@ public abstract class GameTest : IDisposable
 	public void Dispose()
 	{
 		Debug.Output = output;
-		lock (Log) File.WriteAllLines(Path.Combine(Path.GetTempPath(), "gametest-last.log"), Log);
 		Runtime.OnSound = null;
 		ParseClient.IsServerDown = false;
 		Soomla.Store.StoreInventory.IsPaidForTest = false;
