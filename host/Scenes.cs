@@ -363,12 +363,8 @@ public static class Scenes
 				else if (typeof(Component).IsAssignableFrom(f.FieldType))
 				{
 					var shared = IsGameType(f.FieldType) && !manyPerScene.Contains(f.FieldType)
-						? (Component)typeof(UnityEngine.Object).GetMethod("FindObjectOfType").MakeGenericMethod(f.FieldType).Invoke(null, null)
+						? root.GetComponentsInChildren<Component>(true).FirstOrDefault(f.FieldType.IsInstanceOfType)
 						: null;
-					if (shared == null && root.GetComponentsInChildren(f.FieldType).Length > 0 && IsGameType(f.FieldType) && !manyPerScene.Contains(f.FieldType))
-					{
-						shared = root.GetComponentsInChildren(f.FieldType)[0];
-					}
 					if (shared == null)
 					{
 						shared = Create(f.FieldType, f.Name, c.transform);
@@ -378,13 +374,5 @@ public static class Scenes
 				}
 			}
 		}
-	}
-}
-
-static class TransformExtensions
-{
-	public static Component[] GetComponentsInChildren(this Transform t, Type type)
-	{
-		return t.GetComponentsInChildren<Component>(true).Where(type.IsInstanceOfType).ToArray();
 	}
 }
