@@ -29,16 +29,14 @@ namespace UnityEngine
 	public struct AudioConfiguration
 	{
 		public int sampleRate;
-		public int dspBufferSize;
 	}
 
 	public static class AudioSettings
 	{
-		static AudioConfiguration configuration = new AudioConfiguration { sampleRate = 44100, dspBufferSize = 1024 };
+		static AudioConfiguration configuration = new AudioConfiguration { sampleRate = 44100 };
 
 		/// <summary>The audio clock: simulated seconds since start, unaffected by Time.timeScale.</summary>
 		public static double dspTime { get { return Time.clock; } }
-		public static int outputSampleRate { get { return configuration.sampleRate; } }
 		public static AudioConfiguration GetConfiguration() { return configuration; }
 		public static bool Reset(AudioConfiguration config) { configuration = config; return true; }
 	}
@@ -46,7 +44,6 @@ namespace UnityEngine
 	public static class AudioListener
 	{
 		public static bool pause;
-		public static float volume = 1f;
 	}
 
 	public class AudioSource : Behaviour
@@ -55,7 +52,6 @@ namespace UnityEngine
 		public float volume = 1f;
 		public bool loop;
 		public bool playOnAwake;
-		public Audio.AudioMixerGroup outputAudioMixerGroup;
 
 		// Playing from startDsp, where the clip position is startOffset; until endDsp when scheduled.
 		bool playing, paused;
@@ -125,7 +121,6 @@ namespace UnityEngine
 			playing = false;
 		}
 
-		public void UnPause() { if (paused) Play(); }
 	}
 }
 

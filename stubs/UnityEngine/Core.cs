@@ -10,7 +10,6 @@ namespace UnityEngine
 	{
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get { return (float)clock; } }
 		public static int frameCount { get; private set; }
@@ -22,14 +21,13 @@ namespace UnityEngine
 			frameCount++;
 			clock += dt;
 			unscaledDeltaTime = dt;
-			unscaledTime += dt;
 			deltaTime = dt * timeScale;
 			time += deltaTime;
 		}
 
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = 0f;
+			time = deltaTime = unscaledDeltaTime = 0f;
 			frameCount = 0;
 			clock = 0;
 			timeScale = 1f;
@@ -54,8 +52,6 @@ namespace UnityEngine
 		}
 		public static int targetFrameRate = -1;
 
-		public static string loadedLevelName { get { return Runtime.LoadedScene; } }
-
 		[Obsolete("Use SceneManager.LoadScene")]
 		public static void LoadLevel(string name) { Runtime.RequestLoad(name); }
 		[Obsolete("Use SceneManager.LoadSceneAsync")]
@@ -76,7 +72,9 @@ namespace UnityEngine
 		public static int height = 640;
 	}
 
-	public enum KeyCode { None, Escape, Return, Space }
+
+
+	public enum KeyCode { None, Escape }
 
 	public static class Input
 	{
@@ -99,10 +97,6 @@ namespace UnityEngine
 
 		public static string GetString(string key, string defaultValue = "") { return Get(key, defaultValue); }
 		public static void SetString(string key, string value) { Set(key, value); }
-		public static int GetInt(string key, int defaultValue = 0) { return Get(key, defaultValue); }
-		public static void SetInt(string key, int value) { Set(key, value); }
-		public static float GetFloat(string key, float defaultValue = 0f) { return Get(key, defaultValue); }
-		public static void SetFloat(string key, float value) { Set(key, value); }
 		public static bool HasKey(string key) { lock (values) return values.ContainsKey(key); }
 		public static void DeleteKey(string key) { lock (values) values.Remove(key); }
 		public static void DeleteAll() { lock (values) values.Clear(); }
@@ -116,32 +110,23 @@ namespace UnityEngine
 		public static Action<string> Output = line => { lock (gate) Console.WriteLine(line); };
 
 		public static void Log(object message) { Output(message == null ? "Null" : message.ToString()); }
-		public static void LogWarning(object message) { Output("[warning] " + message); }
 		public static void LogError(object message) { Output("[error] " + message); }
 		public static void LogException(Exception exception) { Output("[exception] " + exception); }
 	}
 
 	public static class Mathf
 	{
-		public const float PI = (float)Math.PI;
 		public static int Min(int a, int b) { return Math.Min(a, b); }
 		public static float Min(float a, float b) { return Math.Min(a, b); }
 		public static int Max(int a, int b) { return Math.Max(a, b); }
 		public static float Max(float a, float b) { return Math.Max(a, b); }
-		public static float Abs(float f) { return Math.Abs(f); }
 		public static int RoundToInt(float f) { return (int)Math.Round(f, MidpointRounding.ToEven); }
-		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 		public static float Floor(float f) { return (float)Math.Floor(f); }
-		public static float Sin(float f) { return (float)Math.Sin(f); }
-		public static float Clamp(float value, float min, float max) { return Math.Min(Math.Max(value, min), max); }
-		public static int Clamp(int value, int min, int max) { return Math.Min(Math.Max(value, min), max); }
-		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
-		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
+		public static float Clamp01(float value) { return Math.Min(Math.Max(value, 0f), 1f); }
 		public static float MoveTowards(float current, float target, float maxDelta)
 		{
 			return Math.Abs(target - current) <= maxDelta ? target : current + Math.Sign(target - current) * maxDelta;
 		}
-		public static float Log10(float f) { return (float)Math.Log10(f); }
 	}
 
 	public static class Random
@@ -152,7 +137,6 @@ namespace UnityEngine
 		/// <summary>An int from min (inclusive) to max (exclusive).</summary>
 		public static int Range(int min, int max) { return max <= min ? min : random.Next(min, max); }
 		public static float Range(float min, float max) { return min + (float)random.NextDouble() * (max - min); }
-		public static float value { get { return (float)random.NextDouble(); } }
 	}
 
 	[Serializable]
@@ -161,9 +145,7 @@ namespace UnityEngine
 		public float x, y;
 		public Vector2(float x, float y) { this.x = x; this.y = y; }
 		public static Vector2 zero { get { return new Vector2(0, 0); } }
-		public static Vector2 one { get { return new Vector2(1, 1); } }
 		public static Vector2 up { get { return new Vector2(0, 1); } }
-		public static Vector2 right { get { return new Vector2(1, 0); } }
 		public float magnitude { get { return (float)Math.Sqrt(x * x + y * y); } }
 		public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
@@ -214,12 +196,8 @@ namespace UnityEngine
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 		public static Color white { get { return new Color(1, 1, 1, 1); } }
-		public static Color black { get { return new Color(0, 0, 0, 1); } }
 		public static Color clear { get { return new Color(0, 0, 0, 0); } }
 		public static Color red { get { return new Color(1, 0, 0, 1); } }
-		public static Color green { get { return new Color(0, 1, 0, 1); } }
-		public static Color blue { get { return new Color(0, 0, 1, 1); } }
-		public static Color yellow { get { return new Color(1, 0.92f, 0.016f, 1); } }
 		public static Color gray { get { return new Color(0.5f, 0.5f, 0.5f, 1); } }
 		public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
 		public static bool operator !=(Color x, Color y) { return !(x == y); }

@@ -30,7 +30,6 @@ namespace UnityEngine
 		public override string ToString() { return name + " (" + GetType().Name + ")"; }
 
 		public static void Destroy(Object obj, float t = 0f) { if (obj) Runtime.destroyQueue.Add(obj); }
-		public static void DestroyImmediate(Object obj) { if (obj) Runtime.DestroyNow(obj); }
 		public static void DontDestroyOnLoad(Object obj)
 		{
 			var go = obj as GameObject ?? (obj as Component)?.gameObject;
@@ -149,7 +148,6 @@ namespace UnityEngine
 		{
 			get { return active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
 		}
-		public int layer { get; set; }
 
 		public void SetActive(bool value)
 		{
@@ -226,7 +224,6 @@ namespace UnityEngine
 		public GameObject gameObject { get { return gameObjectRef; } }
 		public Transform transform { get { return gameObjectRef.transform; } }
 		public override string name { get { return gameObjectRef.name; } set { gameObjectRef.name = value; } }
-		public string tag { get; set; }
 
 		public T GetComponent<T>() { return gameObjectRef.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObjectRef.GetComponent(type); }
@@ -251,10 +248,6 @@ namespace UnityEngine
 		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
-		public void StopCoroutine(IEnumerator routine) { Runtime.StopCoroutines(this, routine); }
-		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-		public void StopAllCoroutines() { Runtime.StopCoroutines(this, null); }
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class Transform : Component, IEnumerable
@@ -271,14 +264,6 @@ namespace UnityEngine
 		{
 			get { return parentRef == null ? m_LocalPosition : parentRef.position + m_LocalPosition; }
 			set { m_LocalPosition = parentRef == null ? value : value - parentRef.position; }
-		}
-		public Vector3 lossyScale
-		{
-			get
-			{
-				var s = parentRef == null ? Vector3.one : parentRef.lossyScale;
-				return new Vector3(s.x * m_LocalScale.x, s.y * m_LocalScale.y, s.z * m_LocalScale.z);
-			}
 		}
 		public Transform parent { get { return parentRef; } set { SetParent(value); } }
 		public Transform root { get { return parentRef == null ? this : parentRef.root; } }
@@ -311,7 +296,6 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
 	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute { public RequireComponent(Type type) { } }

@@ -237,11 +237,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine)
-		{
-			foreach (var c in coroutines) if (c.owner == owner && (routine == null || c.routine == routine)) c.done = true;
-		}
-
 		static void Step(Coroutine c)
 		{
 			bool more;
@@ -263,7 +258,6 @@ namespace UnityEngine
 			if (w is WaitForSeconds) return Time.time >= c.readyTime;
 			if (w is Coroutine inner) return inner.done;
 			if (w is AsyncOperation op) return op.isDone;
-			if (w is CustomYieldInstruction y) return !y.keepWaiting;
 			return Time.frameCount >= c.readyFrame;
 		}
 
@@ -299,14 +293,6 @@ namespace UnityEngine
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
 	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
-	public abstract class CustomYieldInstruction : IEnumerator
-	{
-		public abstract bool keepWaiting { get; }
-		public object Current { get { return null; } }
-		public bool MoveNext() { return keepWaiting; }
-		public void Reset() { }
-	}
 
 	public class AsyncOperation : YieldInstruction
 	{
