@@ -52,6 +52,7 @@ public class WebView : MonoBehaviour {
         bgm.Stop();
         webViewObject.SetVisibility(true);
         SettingsManager.Instance.isNewsHtmlUpdated = false;
+        SettingsManager.Instance.Save();
     }
 
     public void Hide() {

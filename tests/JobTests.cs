@@ -27,6 +27,8 @@ public class JobTests : GameTest
 		Assert.Equal("User ID : " + ParseUser.CurrentUser.ObjectId, Label("userId"));
 		Assert.True(Logged("[WebView] News"));
 		Assert.False(SettingsManager.Instance.isNewsHtmlUpdated);
+		SettingsManager.Instance.Reset();
+		Assert.False(SettingsManager.Instance.isNewsHtmlUpdated);
 		var grid = Get<S00Top>().buttonGrid.transform;
 		Assert.Equal(grid, Get<S00Top>().menuButton.transform.parent);
 		Assert.Equal(grid, Get<S00Top>().logoutButton.transform.parent);
