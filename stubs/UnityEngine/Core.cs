@@ -41,7 +41,8 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static RuntimePlatform platform = RuntimePlatform.Android;
-		public static SystemLanguage systemLanguage = SystemLanguage.English;
+		/// <summary>From the machine's locale (LANG "ja..." is Japanese), as Unity takes it from the device.</summary>
+		public static SystemLanguage systemLanguage = (Environment.GetEnvironmentVariable("LANG") ?? "").StartsWith("ja") ? SystemLanguage.Japanese : SystemLanguage.English;
 		public static NetworkReachability internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		static string dataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-persistent");
 		/// <summary>A folder that exists, as on a device.</summary>
