@@ -363,6 +363,8 @@ public class JobTests : GameTest
 		Tap(0, 0, 8);
 		Tap(1, 4, 12);
 		Assert.StartsWith("Phrase Complete!!", Get<RapidSequenceCutIn>().scoreLabel.text);
+		WaitFor(() => Label("barLabel").StartsWith("003"), "the second phrase");
+		Tap(0, 10);
 		WaitFor(() => Get<S10Main>().stageClearPanel.gameObject.activeSelf, "stage clear", 60);
 		Assert.True(Played("BD") > 4 && Played("SD") > 4);
 		Click("coinPointPanel/closeButton");
@@ -474,6 +476,8 @@ public class JobTests : GameTest
 		StartSong("song02");
 		Tap(0, 0, 8);
 		Tap(1, 4, 12);
+		WaitFor(() => Label("barLabel").StartsWith("003"), "the second phrase");
+		Tap(0, 10);
 		WaitFor(() => Get<S10Main>().stageClearPanel.gameObject.activeSelf, "stage clear", 60);
 		Click("coinPointPanel/closeButton");
 		var share = Get<S10Main>().stageClearPanel.shareButton.gameObject;
