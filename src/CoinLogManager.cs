@@ -57,20 +57,23 @@ public class CoinLogManager : SavableSingleton<CoinLogManager> {
 		// change decides which balance is logged.
 		log.balance = SaveDataManager.Instance.coin;
 		log.occurredAt = DateTime.UtcNow;
-		reservedLogs.Add(log);
+		lock (this) reservedLogs.Add(log);
 	}
 
 	public IEnumerator SendAllCoroutine() {
 		int count = reservedLogs.Count;
+		float timeout = Registory.PARSE_TIMEOUT;
 		// At most the five oldest records per call. Example: 12 reserved sends indexes 0 to 4 and
 		// waits until 7 remain.
 		int limit = System.Math.Min(reservedLogs.Count, 5);
 		// GetRange returns a copy, so callbacks removing records do not disturb this loop.
-		foreach (var log in reservedLogs.GetRange(0, limit)) {
+		lock (this) foreach (var log in reservedLogs.GetRange(0, limit)) {
 			Send(log);
 		}
-		while (reservedLogs.Count > count - limit) {
+		// Waits at most PARSE_TIMEOUT seconds, in 0.1 second steps.
+		while (timeout > 0 && reservedLogs.Count > count - limit) {
 			yield return new WaitForSeconds(0.1f);
+			timeout -= 0.1f;
 		}
 		// Persists the shortened list so records already stored are not sent again after restart.
 		Save();
@@ -81,8 +84,7 @@ public class CoinLogManager : SavableSingleton<CoinLogManager> {
 			// Only a successful save removes the record; a failed one stays in reservedLogs for a
 			// later call.
 			if (saveTask.IsCompleted && !saveTask.IsFaulted) {
-				while (isSaving) System.Threading.Thread.Sleep(100);
-				reservedLogs.Remove(log);
+				lock (this) reservedLogs.Remove(log);
 			}
 		});
 	}

@@ -35,7 +35,7 @@ public class ErrorLogManager : SavableSingleton<ErrorLogManager> {
 		// Needs a logged-in ParseUser; a null CurrentUser throws here.
 		log.playerGuid = ParseUser.CurrentUser.ObjectId;
 		log.occurredAt = DateTime.UtcNow;
-		reservedLogs.Add(log);
+		lock (this) reservedLogs.Add(log);
 	}
 
 	public IEnumerator SendAllCoroutine(Action<bool, int> onFinishedAction = null) {
@@ -43,7 +43,7 @@ public class ErrorLogManager : SavableSingleton<ErrorLogManager> {
 		float timeout = Registory.PARSE_TIMEOUT;
 		int limit = System.Math.Min(reservedLogs.Count, 5);
 		// Takes the newest five, the end of the list. Example: 8 reserved sends indexes 3 to 7.
-		foreach (var log in reservedLogs.GetRange(reservedLogs.Count - limit, limit)) {
+		lock (this) foreach (var log in reservedLogs.GetRange(reservedLogs.Count - limit, limit)) {
 			Send(log);
 		}
 		// Waits at most PARSE_TIMEOUT seconds, in 0.1 second steps.
@@ -63,8 +63,7 @@ public class ErrorLogManager : SavableSingleton<ErrorLogManager> {
 	private void Send(ErrorLog log) {
 		log.ToParseObject().SaveAsync().ContinueWith(saveTask => {
 			if (saveTask.IsCompleted && !saveTask.IsFaulted) {
-				while (isSaving) System.Threading.Thread.Sleep(100);
-				reservedLogs.Remove(log);
+				lock (this) reservedLogs.Remove(log);
 			}
 		});
 	}

@@ -129,7 +129,7 @@ public class LoginPanel : MonoBehaviour
 			yield break;
 		}
 		yield return StartCoroutine (FetchParseUserDataCoroutine ());
-		status = LoginStatus.LoginFinished;
+		if (status != LoginStatus.Logout) status = LoginStatus.LoginFinished;
 	}
 	private void OnPrivacyPolicyButtonClick() {
 		// Japanese system language selects the "jp" file; every other language falls back to "en".
@@ -220,11 +220,12 @@ public class LoginPanel : MonoBehaviour
 		// まずParseからユーザー情報を最新の状態に更新する
 		status = LoginStatus.TryingFetchParseUserData;
 		// Loops until a fetch succeeds; a failed fetch leaves the status unchanged, so it retries
-		// every round with no limit. The status set inside the callback is what ends the loop.
+		// every round with no limit. The status set inside the callback, or a logout, ends the loop;
+		// the callbacks leave a logout's status as it is.
 		while (status == LoginStatus.TryingFetchParseUserData) {
 			bool isRequesting = true;
 			Parse.ParseUser.CurrentUser.FetchAsync().ContinueWith (loadTask => {
-				if (loadTask.IsCompleted && !loadTask.IsFaulted) {
+				if (loadTask.IsCompleted && !loadTask.IsFaulted && status == LoginStatus.TryingFetchParseUserData) {
 					status = LoginStatus.TryingUpdateParseUserData;
 				}
 				isRequesting = false;
@@ -234,13 +235,13 @@ public class LoginPanel : MonoBehaviour
 		}
 
 		// ログイン回数を更新
+		int loginCount = 0;
+		if (status == LoginStatus.TryingUpdateParseUserData) Parse.ParseUser.CurrentUser.TryGetValue<int>("loginCount", out loginCount);
 		while (status == LoginStatus.TryingUpdateParseUserData) {
 			bool isRequesting = true;
-			int loginCount = 0;
-			Parse.ParseUser.CurrentUser.TryGetValue<int>("loginCount", out loginCount);
 			Parse.ParseUser.CurrentUser["loginCount"] = loginCount + 1;
 			Parse.ParseUser.CurrentUser.SaveAsync ().ContinueWith (loadTask => {
-				if (loadTask.IsCompleted && !loadTask.IsFaulted) {					
+				if (loadTask.IsCompleted && !loadTask.IsFaulted && status == LoginStatus.TryingUpdateParseUserData) {					
 					status = LoginStatus.LoginFinished;
 				}
 				isRequesting = false;
@@ -248,13 +249,14 @@ public class LoginPanel : MonoBehaviour
 			});
 			while (isRequesting) {yield return new WaitForSeconds(0.1f);}
 		}
+		if (status == LoginStatus.Logout) yield break;
 		// Backs out the seconds since app start from the server's update time, so gameStartTime is
 		// the server-side moment the app started. Example: updatedAt 12:00:30 and 30 s since
 		// startup gives 12:00:00. Needs the save above to have set UpdatedAt.
 		StatusHolder.gameStartTime = Parse.ParseUser.CurrentUser.UpdatedAt.Value.AddSeconds (-Time.realtimeSinceStartup);
 		Debug.Log ("User updatedAt:" + Parse.ParseUser.CurrentUser.UpdatedAt);
-		// If LogoutCoroutine ran while the loops were waiting, the status is Logout and the
-		// logged-in flag is not restored.
+		// If LogoutCoroutine ran while the loops were waiting, the status is Logout: it ended above
+		// and the logged-in flag is not restored.
 		if (status != LoginStatus.Logout) {
 			SavableSingleton<SystemDataManager>.Instance.isLogined = true;
 			SavableSingleton<SystemDataManager>.Instance.Save ();

@@ -46,7 +46,7 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 	}
 
 	public void Reserve (PlayLog playLog) {
-		reservedLogs.Add (playLog);
+		lock (this) reservedLogs.Add (playLog);
 	}
 
 
@@ -101,17 +101,19 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 
 	public IEnumerator SendAllCoroutine () {
 		int count = reservedLogs.Count;
+		float timeout = Registory.PARSE_TIMEOUT;
 		// At most the five newest logs go per call while LOCAL_LOG is true; older ones stay
 		// queued. With 8 queued, logs 3..7 are sent and the wait ends once the count drops to 3.
 		int limit = Math.Min (reservedLogs.Count, (LOCAL_LOG ? 5 : int.MaxValue));
-		foreach (PlayLog log in reservedLogs.GetRange(reservedLogs.Count - limit, limit)) {			
+		lock (this) foreach (PlayLog log in reservedLogs.GetRange(reservedLogs.Count - limit, limit)) {			
 			Send (log);
 		}
 
-		// Waits until every sent log has been removed by its save callback; a log whose upload
-		// fails is never removed, so this loop keeps waiting.
-		while (reservedLogs.Count > count - limit) {
+		// Waits until every sent log has been removed by its save callback, at most PARSE_TIMEOUT
+		// seconds: a log whose upload fails is never removed.
+		while (timeout > 0 && reservedLogs.Count > count - limit) {
 			yield return new WaitForSeconds (0.1f);
+			timeout -= 0.1f;
 		}
 
 		// Persists whatever is still queued so unsent logs survive a restart.
@@ -125,10 +127,9 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 	private void Send (PlayLog log) {				
 		log.ToParseObject ().SaveAsync ().ContinueWith( saveTask => {
 			if (saveTask.IsCompleted && !saveTask.IsFaulted) {				
-				while (isSaving) Thread.Sleep( 100 );
-				// Removal waits while isSaving is set so the list is not changed during a local
-				// save.
-				reservedLogs.Remove (log);				
+				// Removal takes the lock that a local save holds so the list is not changed during
+				// a local save.
+				lock (this) reservedLogs.Remove (log);				
 			}
 		});
 	}
@@ -198,10 +199,11 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 		var query = new ParseQuery<ParseObject> (GetTableName ())
 			.WhereGreaterThanOrEqualTo (LOG_FIELD_CREATED_AT, System.DateTime.UtcNow.AddDays (-7))
 			.WhereGreaterThan (LOG_FIELD_SCORE, songState.bestScore)
-			.WhereEqualTo (LOG_FIELD_STAGE, stage);
+			.WhereEqualTo (LOG_FIELD_STAGE, stage)
+			.WhereEqualTo (LOG_FIELD_RESULT, true);
 
-		// Rank is one more than the number of plays this week that beat the stored best score; on
-		// failure lastRanking keeps its old value.
+		// Rank is one more than the number of cleared plays this week that beat the stored best
+		// score, as the ranking lists them; on failure lastRanking keeps its old value.
 		query.CountAsync().ContinueWith( loadTask => {
 			if (loadTask.IsCompleted && !loadTask.IsFaulted) {				
 				songState.lastRanking = loadTask.Result + 1;				

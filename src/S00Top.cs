@@ -200,6 +200,7 @@ public class S00Top : MonoBehaviour
             // エラー処理はUpdateSettings()に任せる
             else
             {
+                this.settingsUpdateState = State.Ready;
                 this.songListUpdateState = State.Ready;
             }
         }));

@@ -390,7 +390,7 @@ Debug.Log(fileKey);
 
 			message.Show("INVALID SONG DATA", () => Application.LoadLevel(StatusHolder.backToSceneName));
 
-			bundle.Unload(false);
+			if (bundle != null) bundle.Unload(false);
 			www.Dispose();
 			yield break;
 		}
@@ -400,6 +400,7 @@ Debug.Log(fileKey);
 		try
 		{
 			bgm.clip = audioClipRequest.asset as AudioClip;
+			if (bgm.clip == null) throw new NullReferenceException("No " + song.bgmName + ".wav in the song data.");
 		}
 		catch (NullReferenceException e)
 		{
@@ -719,7 +720,7 @@ Debug.Log(fileKey);
 			displayNextNoteOnTime += diffToNextNoteOnTime;
 		}
 
-		if (displayCurBar > songLength || (bgm.clip != null && bgm.clip.length < displayNextNoteOnTime) || (displayCurBar == songLength && bgm.time == 0))
+		if (displayCurBar > songLength || (bgm.clip != null && bgm.clip.length < displayNextNoteOnTime) || (displayCurBar == songLength && bgm.clip != null && bgm.time == 0))
 		{
 			isRunning = false;
 			bgm.SetScheduledEndTime(nextNoteOnTime);
@@ -1475,7 +1476,7 @@ Debug.Log(fileKey);
 					if (!IsCorrectNote(x, y))
 					{
 						Vector3 position = patternPreviewCellManager.GetCellLocalPosition(x, y);
-						inputNoteAutomaticallyCharactor.transform.localScale = new Vector3(position.x < inputNoteAutomaticallyCharactor.transform.localScale.x ? 1 : -1, 1);
+						inputNoteAutomaticallyCharactor.transform.localScale = new Vector3(position.x < inputNoteAutomaticallyCharactor.transform.localPosition.x ? 1 : -1, 1);
 						iTween.MoveTo
 						(
 							inputNoteAutomaticallyCharactor,
@@ -1539,7 +1540,7 @@ Debug.Log(fileKey);
 	private void MoveDisturbNoteCharactor(int row, int col)
 	{
 		Vector3 position = patternPreviewCellManager.GetCellLocalPosition(row, col);
-		disturbNoteCharactor.transform.localScale = new Vector3(position.x < disturbNoteCharactor.transform.localScale.x ? 1 : -1, 1);
+		disturbNoteCharactor.transform.localScale = new Vector3(position.x < disturbNoteCharactor.transform.localPosition.x ? 1 : -1, 1);
 		iTween.MoveTo
 		(
 			disturbNoteCharactor,

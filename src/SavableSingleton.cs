@@ -9,12 +9,6 @@ public class SavableSingleton<T> where T : SavableSingleton<T>, new() {
 
 	protected static T instance;
 
-	/// <summary>
-	/// Set while the JSON is being written; upload callbacks on other threads wait on it before
-	/// changing the lists being written.
-	/// </summary>
-	protected volatile bool isSaving = false;
-
 	static string Key {
 		get {
 			return typeof(T).Name;
@@ -34,13 +28,14 @@ public class SavableSingleton<T> where T : SavableSingleton<T>, new() {
 		return PlayerPrefs.HasKey (Key) ? JsonMapper.ToObject<T> (PlayerPrefs.GetString (Key)) : new T ();
 	}
 
+	/// <summary>
+	/// Writes the JSON holding this object's lock: upload callbacks on other threads take it too
+	/// before changing the lists being written.
+	/// </summary>
 	public void Save () {
-		isSaving = true;
-		try {
+		lock (this) {
 			PlayerPrefs.SetString (Key, JsonMapper.ToJson (this));
 			PlayerPrefs.Save ();
-		} finally {
-			isSaving = false;
 		}
 	}
 

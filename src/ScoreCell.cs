@@ -104,9 +104,9 @@ public class ScoreCell : MonoBehaviour
 				icon.gameObject.SetActive(false);
 				break;
 			case ScoreCell.Types.FillInPreviewRemove:
+				img.enabled = false;
 				if (blinkDelta > 0.1f)
 				{
-					img.enabled = false;
 					icon.spriteName = "icon_ng";
 					if (img.color.Equals(baseColor))
 					{

@@ -304,11 +304,18 @@ public class SocialLoginPanel : MonoBehaviour
                 }
                 else
                 {
-                    this.status = LoginStatus.NeedsCreateUserToParse;
+                    // Neither login nor sign-up: the error below, as a failed sign-in
+                    this.status = LoginStatus.Standby;
                 }
                 isRequesting = false;
             });
             while (isRequesting) yield return new WaitForSeconds(0.1f);
+        }
+
+        if (this.status == LoginStatus.Standby)
+        {
+            loadingPanel.FadeOut();
+            StartCoroutine(LogoutAndErrorCoroutine());
         }
     }
 
@@ -322,7 +329,7 @@ public class SocialLoginPanel : MonoBehaviour
             bool isRequesting = true;
             ParseUser.CurrentUser.FetchAsync().ContinueWith(loadTask =>
             {
-                if (loadTask.IsCompleted && !loadTask.IsFaulted)
+                if (loadTask.IsCompleted && !loadTask.IsFaulted && this.status == LoginStatus.TryingFetchParseUserData)
                 {
                     this.status = LoginStatus.TryingUpdateParseUserData;
                 }
@@ -331,16 +338,16 @@ public class SocialLoginPanel : MonoBehaviour
             while (isRequesting) yield return new WaitForSeconds(0.1f);
         }
 
+        // Increment loginCount.
+        int loginCount = 0;
+        if (this.status == LoginStatus.TryingUpdateParseUserData) ParseUser.CurrentUser.TryGetValue("loginCount", out loginCount);
         while (this.status == LoginStatus.TryingUpdateParseUserData)
         {
             bool isRequesting = true;
-            // Increment loginCount.
-            int loginCount = 0;
-            ParseUser.CurrentUser.TryGetValue("loginCount", out loginCount);
             ParseUser.CurrentUser["loginCount"] = loginCount + 1;
             ParseUser.CurrentUser.SaveAsync().ContinueWith(loadTask =>
             {
-                if (loadTask.IsCompleted && !loadTask.IsFaulted)
+                if (loadTask.IsCompleted && !loadTask.IsFaulted && this.status == LoginStatus.TryingUpdateParseUserData)
                 {
                     this.status = LoginStatus.LoginFinished;
                 }
@@ -348,6 +355,7 @@ public class SocialLoginPanel : MonoBehaviour
             });
             while (isRequesting) yield return new WaitForSeconds(0.1f);
         }
+        if (this.status == LoginStatus.Logout) yield break;
 
         // Get correct playing time
         StatusHolder.gameStartTime = ParseUser.CurrentUser.UpdatedAt.Value.AddSeconds(-Time.realtimeSinceStartup);

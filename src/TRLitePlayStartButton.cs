@@ -2,8 +2,7 @@ using UnityEngine;
 using System.Collections;
 
 /// <summary>
-/// While stopped, the button alternates Stop/Start sprites every 0.25 s. SetActive ends the blink
-/// at the loop's next check.
+/// While stopped, the button alternates Stop/Start sprites every 0.25 s. SetActive ends the blink.
 /// </summary>
 public class TRLitePlayStartButton : MonoBehaviour {
     public S20TRLite mainScript;
@@ -18,6 +17,7 @@ public class TRLitePlayStartButton : MonoBehaviour {
 
     public void SetActive() {
         isActive = true;
+        StopAllCoroutines();
         btn.normalSprite = "StartButton";
         btn.hoverSprite = "StartButton";
     }

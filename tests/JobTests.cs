@@ -16,6 +16,12 @@ public class JobTests : GameTest
 		Assert.Equal("Build Code : 2016032401", Label("buildCode"));
 		WaitMessage("CANNOT CONNECT TO SERVER");
 		ParseClient.IsServerDown = false;
+		Commands.Click(Get<Message>().okButton.gameObject);
+		// The settings come, then the server goes before the song list: the same message, and a retry.
+		WaitFor(() => Logged("UpdateSettings finished"), "the settings");
+		ParseClient.IsServerDown = true;
+		WaitMessage("CANNOT CONNECT TO SERVER");
+		ParseClient.IsServerDown = false;
 		CloseMessage();
 		WaitFor(() => SongListManager.Instance.songs.Count == 6, "the song list");
 		Assert.Equal(1, SettingsManager.Instance.songListVersion);
@@ -127,6 +133,22 @@ public class JobTests : GameTest
 			Assert.Null(Soomla.Profile.SoomlaProfile.GetStoredUserProfile(Soomla.Profile.Provider.FACEBOOK));
 			Assert.Null(ParseUser.CurrentUser);
 			Assert.False(SystemDataManager.Instance.isLogined);
+
+			// The id's account does not take this login: sign-up fails too, and so does the sign-in.
+			new ParseUser { ["username"] = "fb-tester-2", ["password"] = "another" }.SignUpAsync().Wait();
+			ParseUser.LogOutAsync().Wait();
+			Environment.SetEnvironmentVariable("SOOMLA_PROFILE_ID", "fb-tester-2");
+			Scenes.Start("SocialLogin");
+			Runtime.Run(1);
+			Click("facebookLoginButton");
+			WaitMessage("LOGIN FAILED");
+			CloseMessage();
+
+			ParseUser.LogInAsync("fb-tester-2", "another").Wait();
+			panel = Get<SocialLoginPanel>();
+			LogoutWhileFetching(() => typeof(SocialLoginPanel).GetField("status", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.SetValue(panel, SocialLoginPanel.LoginStatus.NeedsFetchParseUserData), panel.LogoutCoroutine());
+			Assert.Equal(SocialLoginPanel.LoginStatus.Logout, panel.Status);
 		}
 		finally
 		{

@@ -107,7 +107,7 @@ public class RuleTests : GameTest
 
 		SaveDataManager.Instance.GetSongState("r").bestScore = 80;
 		RunCoroutine(PlayLogManager.Instance.UpdateMyRankingCoroutine("r"));
-		Assert.Equal(3, SaveDataManager.Instance.GetSongState("r").lastRanking);
+		Assert.Equal(2, SaveDataManager.Instance.GetSongState("r").lastRanking);
 		SaveDataManager.Instance.GetSongState("r").bestScore = 100;
 		RunCoroutine(PlayLogManager.Instance.UpdateMyRankingCoroutine("r"));
 		Assert.Equal(1, SaveDataManager.Instance.GetSongState("r").lastRanking);
@@ -137,16 +137,18 @@ public class RuleTests : GameTest
 		Assert.Equal(new[] { 0, 1 }, PlayLogManager.Instance.reservedLogs.Select(l => l.score));
 
 		ParseClient.IsServerDown = true;
+		CoinLogManager.Instance.Reserve(CoinLogManager.Type.Development, 7);
+		PlayLogManager.Instance.Reserve(new PlayLogManager.PlayLog { stage = "q", score = 7 });
 		var runner = new GameObject("failing").AddComponent<Runner>();
 		runner.StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
 		runner.StartCoroutine(PlayLogManager.Instance.SendAllCoroutine());
 		runner.StartCoroutine(ErrorLogManager.Instance.SendAllCoroutine((ok, sent) => result = (ok, sent)));
 		Runtime.Run(80);
 		Assert.Equal((false, 2), result);
-		Assert.Equal(2, CoinLogManager.Instance.reservedLogs.Count);
 		Assert.Equal(2, ErrorLogManager.Instance.reservedLogs.Count);
-		Assert.Equal(2, PlayLogManager.Instance.reservedLogs.Count);
-		Assert.Equal(2, LitJson.JsonMapper.ToObject(PlayerPrefs.GetString("ErrorLogManager"))["reservedLogs"].Count);
+		// Failed uploads end the wait too, and what is still queued is stored.
+		foreach (var queue in new[] { "ErrorLogManager", "CoinLogManager", "PlayLogManager" })
+			Assert.Equal(queue == "ErrorLogManager" ? 2 : 3, LitJson.JsonMapper.ToObject(PlayerPrefs.GetString(queue))["reservedLogs"].Count);
 	}
 
 	[Fact]
@@ -176,6 +178,11 @@ public class RuleTests : GameTest
 		Click("registrationButton");
 		WaitBooted();
 		Assert.Equal("abcdef", ParseUser.CurrentUser.Get<string>("username"));
+
+		var panel = Get<LoginPanel>();
+		LogoutWhileFetching(() => panel.StartCoroutine((System.Collections.IEnumerator)typeof(LoginPanel)
+			.GetMethod("FetchParseUserDataCoroutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null)), panel.LogoutCoroutine());
+		Assert.Equal(LoginPanel.LoginStatus.Logout, panel.Status);
 	}
 
 	void PlayRules(string json, int life = 3)
@@ -219,6 +226,7 @@ public class RuleTests : GameTest
 		Assert.Equal("2", Get<S10Main>().lifeLabel.text);
 		Assert.Equal(2, SaveDataManager.Instance.life);
 		WaitFor(() => Get<S10Main>().stageClearPanel.gameObject.activeSelf, "the clear panel");
+		Assert.Equal(6, Bar());
 		Assert.False(Get<S10Main>().gameOverPanel.activeSelf);
 		Assert.True(SaveDataManager.Instance.GetSongState("rules").isCleared);
 	}

@@ -248,6 +248,7 @@ namespace UnityEngine
 		internal bool awoken, started;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return Runtime.StartCoroutine(this, routine); }
+		public void StopAllCoroutines() { Runtime.StopCoroutines(this); }
 	}
 
 	public class Transform : Component, IEnumerable
