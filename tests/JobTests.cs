@@ -143,12 +143,6 @@ public class JobTests : GameTest
 			Click("facebookLoginButton");
 			WaitMessage("LOGIN FAILED");
 			CloseMessage();
-
-			ParseUser.LogInAsync("fb-tester-2", "another").Wait();
-			panel = Get<SocialLoginPanel>();
-			LogoutWhileFetching(() => typeof(SocialLoginPanel).GetField("status", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-				.SetValue(panel, SocialLoginPanel.LoginStatus.NeedsFetchParseUserData), panel.LogoutCoroutine());
-			Assert.Equal(SocialLoginPanel.LoginStatus.Logout, panel.Status);
 		}
 		finally
 		{

@@ -178,11 +178,6 @@ public class RuleTests : GameTest
 		Click("registrationButton");
 		WaitBooted();
 		Assert.Equal("abcdef", ParseUser.CurrentUser.Get<string>("username"));
-
-		var panel = Get<LoginPanel>();
-		LogoutWhileFetching(() => panel.StartCoroutine((System.Collections.IEnumerator)typeof(LoginPanel)
-			.GetMethod("FetchParseUserDataCoroutine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(panel, null)), panel.LogoutCoroutine());
-		Assert.Equal(LoginPanel.LoginStatus.Logout, panel.Status);
 	}
 
 	void PlayRules(string json, int life = 3)

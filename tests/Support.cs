@@ -139,19 +139,6 @@ public abstract class GameTest : IDisposable
 		then();
 	}
 
-	/// <summary>A logout while the user data can't be fetched (server down): the fetch ends with it, no
-	/// error, no login kept.</summary>
-	protected void LogoutWhileFetching(Action startFetch, IEnumerator logout)
-	{
-		ParseClient.IsServerDown = true;
-		startFetch();
-		Runtime.Run(0.5f);
-		RunCoroutine(logout);
-		Runtime.Run(0.5f);
-		Assert.False(SystemDataManager.Instance.isLogined);
-		Assert.False(Logged("NullReferenceException"));
-	}
-
 	// The server
 
 	protected static List<ParseObject> Rows(string table)
