@@ -67,7 +67,7 @@ public class LifeChargePanel : FullScreenPanelAbstract {
         EventDelegate.Add(recoverLifeButton.onClick, new EventDelegate.Callback(OnRecoverLifeButtonClick));
         EventDelegate.Add(increaseLifeMaxButton.onClick, new EventDelegate.Callback(OnIncreaseLifeMaxButtonClick));
         EventDelegate.Add(closeButton.onClick, new EventDelegate.Callback(OnCloseButtonClick));
-        recoverLifeButtonPrice.text = string.Format("{0} COINS", 5);
+        recoverLifeButtonPrice.text = string.Format("{0} COINS", Registory.RECOVER_LIFE_PRICE);
     }
 
     /// <summary>
@@ -81,11 +81,11 @@ public class LifeChargePanel : FullScreenPanelAbstract {
 
     public void Show()
     {
-        var existIncreaseLifeMax = SavableSingleton<SaveDataManager>.Instance.lifeMax < 9;
+        var existIncreaseLifeMax = SavableSingleton<SaveDataManager>.Instance.lifeMax < Registory.LIFE_MAX_LIMIT;
         increaseLifeMaxInactiveLayer.gameObject.SetActive(!existIncreaseLifeMax);
         increaseLifeMaxButton.enabled = existIncreaseLifeMax;
         increaseLifeMaxButtonLabel.text = existIncreaseLifeMax ? string.Format("INCREASE\nMAX\n{0} to {1}", SavableSingleton<SaveDataManager>.Instance.lifeMax, SavableSingleton<SaveDataManager>.Instance.lifeMax + 1) : "MAXIMUM";
-        increaseLifeMaxButtonPrice.text = existIncreaseLifeMax ? string.Format("{0} COINS", 10) : "--";
+        increaseLifeMaxButtonPrice.text = existIncreaseLifeMax ? string.Format("{0} COINS", Registory.INCREASE_LIFE_MAX_PRICE) : "--";
         base.Show();
     }
 
@@ -103,7 +103,7 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// </summary>
     void OnRecoverLifeButtonClick()
     {
-        if (5 > SavableSingleton<SaveDataManager>.Instance.coin)
+        if (Registory.RECOVER_LIFE_PRICE > SavableSingleton<SaveDataManager>.Instance.coin)
         {
             UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
             message.Show("NEED MORE COIN", null);
@@ -127,11 +127,11 @@ public class LifeChargePanel : FullScreenPanelAbstract {
         if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
         {
             SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
-            SavableSingleton<SaveDataManager>.Instance.coin -= 5;
+            SavableSingleton<SaveDataManager>.Instance.coin -= Registory.RECOVER_LIFE_PRICE;
             SavableSingleton<SaveDataManager>.Instance.Save();
 
             yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
-            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.RecoverLife, -5, string.Empty);
+            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.RecoverLife, -Registory.RECOVER_LIFE_PRICE, string.Empty);
             yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
             loadingPanel.FadeOut();
             UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
@@ -145,7 +145,7 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// </summary>
     void OnIncreaseLifeMaxButtonClick()
     {
-        if (10 > SavableSingleton<SaveDataManager>.Instance.coin)
+        if (Registory.INCREASE_LIFE_MAX_PRICE > SavableSingleton<SaveDataManager>.Instance.coin)
         {
             UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
             message.Show("NEED MORE COIN", null);
@@ -170,11 +170,11 @@ public class LifeChargePanel : FullScreenPanelAbstract {
         {
             SavableSingleton<SaveDataManager>.Instance.lifeMax += 1;
             SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
-            SavableSingleton<SaveDataManager>.Instance.coin -= 10;
+            SavableSingleton<SaveDataManager>.Instance.coin -= Registory.INCREASE_LIFE_MAX_PRICE;
             SavableSingleton<SaveDataManager>.Instance.Save();
 
             yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
-            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.IncreaseLifeMax, -10, string.Empty);
+            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.IncreaseLifeMax, -Registory.INCREASE_LIFE_MAX_PRICE, string.Empty);
             yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
             loadingPanel.FadeOut();
             UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();

@@ -137,7 +137,7 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 	public IEnumerator GetRankingCoroutine (string stage, System.Action<bool, List<RankingData>> onFinishedAction) {		
 		List<RankingData> rankings = new List<RankingData>{};
 		bool isRequesting = true;
-		float timeout = 60.0f;
+		float timeout = Registory.PARSE_TIMEOUT;
 
 		// Weekly ranking: cleared plays of this stage from the last seven days, nonzero scores,
 		// top 200 by score.

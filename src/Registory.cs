@@ -1,7 +1,7 @@
 public class Registory {
 	public const string BUILD_CODE = "2016032401";
 	/// <summary>
-	/// Seconds; the log managers' SendAllCoroutine stops waiting for uploads after this.
+	/// Seconds; the log managers' SendAllCoroutine and the ranking query stop waiting after this.
 	/// </summary>
 	public const float PARSE_TIMEOUT = 60f;
 

@@ -34,7 +34,7 @@ public class S00Top : MonoBehaviour
     // Use this for initialization
     void Start()
     {
-        buildCode.text = string.Format("Build Code : {0}", "2016032401");
+        buildCode.text = string.Format("Build Code : {0}", Registory.BUILD_CODE);
 
         EventDelegate.Add(newsButton.onClick, OnNewsButtonClick);
         EventDelegate.Add(menuButton.onClick, OnMenuButtonClick);

@@ -965,16 +965,16 @@ Debug.Log(fileKey);
 						"time", 0.5f));
 
 
-				SavableSingleton<SaveDataManager>.Instance.coin += 3;
+				SavableSingleton<SaveDataManager>.Instance.coin += Registory.MISSION3_REWARD_COIN;
 				SavableSingleton<SaveDataManager>.Instance.Save();
 
 				SavableSingleton<CoinLogManager>.Instance.Reserve(
-					CoinLogManager.Type.Mission3Reward, 3, song.stageName);
+					CoinLogManager.Type.Mission3Reward, Registory.MISSION3_REWARD_COIN, song.stageName);
 				StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
 
 				needToWaitMessageClose = true;
 				SEManager.Instance.getCoin.Play();
-				message.Show(String.Format("GET {0} COIN", 3), () => needToWaitMessageClose = false);
+				message.Show(String.Format("GET {0} COIN", Registory.MISSION3_REWARD_COIN), () => needToWaitMessageClose = false);
 			}
 
 			while (needToWaitMessageClose)

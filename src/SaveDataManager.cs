@@ -147,7 +147,7 @@ public class SaveDataManager : SavableSingleton<SaveDataManager> {
 			ParseUser.CurrentUser.TryGetValue ("saveCount", out saveCount);
 			ParseUser.CurrentUser ["saveCount"] = saveCount + 1;
 			ParseUser.CurrentUser ["saveData"] = JsonMapper.ToJson (this);
-			ParseUser.CurrentUser ["version"] = "2016032401";
+			ParseUser.CurrentUser ["version"] = Registory.BUILD_CODE;
 			ParseUser.CurrentUser.SaveAsync().ContinueWith (loadTask => {				
 				if (loadTask.IsCompleted && !loadTask.IsFaulted) {
 					isFinished = true;
