@@ -756,7 +756,7 @@ Debug.Log(fileKey);
 				}
 			}
 
-			Vector2 lastFillInSkullPos = previousSucceededFillInPattern.Last(x => true);
+			Vector2 lastFillInSkullPos = previousSucceededFillInPattern.Last();
 			curFillInPattern[(int)lastFillInSkullPos.x, (int)lastFillInSkullPos.y] = ScoreCell.Types.SkullDamage;
 		}
 
@@ -1109,7 +1109,7 @@ Debug.Log(fileKey);
 							icon,
 							iTween.Hash
 							(
-								"position", (Vector3)lifeLabel.transform.position,
+								"position", lifeLabel.transform.position,
 								"time", 0.3f,
 								"easetype", iTween.EaseType.linear,
 								"oncomplete", "OnLifeItemEffectIconMoveFinished",
@@ -1122,7 +1122,7 @@ Debug.Log(fileKey);
 						break;
 					case ItemScoreCellManager.ItemType.Star:
 						SEManager.Instance.itemGood.Play();
-						guideModeRemainingTime = (int)16 * 8;
+						guideModeRemainingTime = 16 * 8;
 						starItemGotCount ++;
 
 						//  DrumInstrumentKeyリセット
@@ -1330,15 +1330,15 @@ Debug.Log(fileKey);
 
 		//  ゲージの更新
 		muteIndicatorProgressBarFG.color = new Color(
-			   (float)(1.0f - remainingRate),
-			   (float)(remainingRate * 0.5f),
-			   (float)remainingRate,
+			   1.0f - remainingRate,
+			   remainingRate * 0.5f,
+			   remainingRate,
 			   0.3f);
 		muteIndicatorProgressBar.value = remainingRate;
 		timeLeftProgressBarFG.color = new Color(
-			   (float)(1.0f - remainingRate),
-			   (float)(remainingRate * 0.5f),
-			   (float)remainingRate,
+			   1.0f - remainingRate,
+			   remainingRate * 0.5f,
+			   remainingRate,
 			   1.0f);
 		timeLeftProgressBar.value = remainingRate;
 
@@ -1409,7 +1409,7 @@ Debug.Log(fileKey);
 
 	private void ExecutePandoraBoxEffect(ItemScoreCell itemCell)
 	{
-		bool goodEffect = UnityEngine.Random.Range(0, 100) < itemCell.pandoraBoxGoodEffectRatio ? true : false;
+		bool goodEffect = UnityEngine.Random.Range(0, 100) < itemCell.pandoraBoxGoodEffectRatio;
 		if (goodEffect) 		SEManager.Instance.itemGood.Play();
 		else 					SEManager.Instance.itemBad.Play();
 

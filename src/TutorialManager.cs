@@ -249,7 +249,7 @@ public class TutorialManager : MonoBehaviour
         // Grid keys take priority over part keys. The icon points at the first one that still
         // needs a tap.
         foreach (TRKey k in mainScript.trKeyManager.trKeys) {
-            if (k.GetComponent<TRKey>().NeedToTap) {
+            if (k.NeedToTap) {
                 // Fixed local offsets place the icon next to the key.
                 Vector3 pos = k.transform.localPosition + new Vector3(22, -280);
                 ShowGestureIcon(pos);

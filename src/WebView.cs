@@ -36,7 +36,7 @@ public class WebView : MonoBehaviour {
             })
         );
 
-        var scale = (float)Screen.width / 1136.0f;
+        var scale = Screen.width / 1136.0f;
         var top = Screen.height - scale * 640;
         webViewObject.SetMargins(
             Mathf.RoundToInt(scale * 40.0f),
