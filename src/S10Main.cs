@@ -364,11 +364,11 @@ Debug.Log(fileKey);
 			yield return null;
 		}
 
-		//  ロードしたassetをAudioClip型に罎E
+		//  ロードしたassetをAudioClip型に変換
 		AssetBundle bundle = www.assetBundle;
 
 		//  AssetBundleルートフォルダにbgmname.wavがない場合クラッシュするので
-		//  try-catchで囿E
+		//  try-catchで囲む
 		AssetBundleRequest audioClipRequest = null;
 		try
 		{
