@@ -45,7 +45,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
     /// </summary>
     void Start()
     {
-        EventDelegate.Add(closeButton.onClick, new EventDelegate.Callback(OnCloseButtonClick));
+        EventDelegate.Add(closeButton.onClick, OnCloseButtonClick);
         // ストアの初期化とか
         StoreEvents.OnSoomlaStoreInitialized += OnSoomlaStoreInitialized;
         // 現在の通貨をリフレッシュしたとき

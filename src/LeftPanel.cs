@@ -56,9 +56,9 @@ public class LeftPanel : MonoBehaviour {
     /// </summary>
     void Start () {
         StartCoroutine(SecondTimerCoroutine());
-        EventDelegate.Add(chargeLifeButton.onClick, new EventDelegate.Callback(OnChargeLifeButtonClick));
-        EventDelegate.Add(chargeCoinButton.onClick, new EventDelegate.Callback(OnChageCoinButtonClick));
-        EventDelegate.Add(topButton.onClick, new EventDelegate.Callback(OnTopButtonClick));
+        EventDelegate.Add(chargeLifeButton.onClick, OnChargeLifeButtonClick);
+        EventDelegate.Add(chargeCoinButton.onClick, OnChageCoinButtonClick);
+        EventDelegate.Add(topButton.onClick, OnTopButtonClick);
     }
 
 

@@ -63,10 +63,10 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// 起動処理
     /// </summary>
     void Start () {
-        EventDelegate.Add(background.onClick, new EventDelegate.Callback(OnCloseButtonClick));
-        EventDelegate.Add(recoverLifeButton.onClick, new EventDelegate.Callback(OnRecoverLifeButtonClick));
-        EventDelegate.Add(increaseLifeMaxButton.onClick, new EventDelegate.Callback(OnIncreaseLifeMaxButtonClick));
-        EventDelegate.Add(closeButton.onClick, new EventDelegate.Callback(OnCloseButtonClick));
+        EventDelegate.Add(background.onClick, OnCloseButtonClick);
+        EventDelegate.Add(recoverLifeButton.onClick, OnRecoverLifeButtonClick);
+        EventDelegate.Add(increaseLifeMaxButton.onClick, OnIncreaseLifeMaxButtonClick);
+        EventDelegate.Add(closeButton.onClick, OnCloseButtonClick);
         recoverLifeButtonPrice.text = string.Format("{0} COINS", Registory.RECOVER_LIFE_PRICE);
     }
 

@@ -83,8 +83,8 @@ public class SongDetailPanel : MonoBehaviour
     void Start ()
     {
         EventDelegate.Add(blankArea.onClick, Hide);
-        EventDelegate.Add(rankingButton.onClick, new EventDelegate.Callback(OnRankingButtonClick));
-        EventDelegate.Add(gameStartButton.onClick, new EventDelegate.Callback(OnGameStartButtonClick));
+        EventDelegate.Add(rankingButton.onClick, OnRankingButtonClick);
+        EventDelegate.Add(gameStartButton.onClick, OnGameStartButtonClick);
         EventDelegate.Add(stageSelectButton.onClick, Hide);
         rankTitle.gameObject.SetActive(false);
         rank.gameObject.SetActive(false);
