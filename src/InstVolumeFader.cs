@@ -6,9 +6,4 @@ public class InstVolumeFader : MonoBehaviour
     /// Index into instFaders and the mixer parameter names, 0–10.
     /// </summary>
     public int num;
-
-    public InstVolumeFader()
-    {
-
-    }
 }

@@ -6,10 +6,6 @@ public class TRKeyManager : MonoBehaviour {
 
     public int curInst;
 
-    public TRKeyManager() {
-
-    }
-
     /// <summary>
     /// keyStats is indexed [part, step]. A negative curInst means no part is selected.
     /// </summary>
