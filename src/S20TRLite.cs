@@ -83,11 +83,11 @@ public class S20TRLite : MonoBehaviour {
                     if (noteSlot[i, subbeatPos] == 1) {
                         insts[i].PlayScheduled(nextNoteOnTime);
                         // Closed and open hi-hat cut each other off at the same scheduled time.
-                        if (i == 7) {
-                            insts[8].SetForceStop(nextNoteOnTime);
+                        if (i == (int)InstName.CH) {
+                            insts[(int)InstName.OH].SetForceStop(nextNoteOnTime);
                         }
-                        if (i == 8) {
-                            insts[7].SetForceStop(nextNoteOnTime);
+                        if (i == (int)InstName.OH) {
+                            insts[(int)InstName.CH].SetForceStop(nextNoteOnTime);
                         }
                     }
                 }
