@@ -36,11 +36,11 @@ public class S99Development : MonoBehaviour {
     }
 
     public void AddCoin() {
-        int animationNum = 10;
+        int amount = 10;
         // The coins are saved first, then logged under Development and sent.
-        SaveDataManager.Instance.coin += animationNum;
+        SaveDataManager.Instance.coin += amount;
         SaveDataManager.Instance.Save();
-        CoinLogManager.Instance.Reserve(CoinLogManager.Type.Development, animationNum, String.Empty);
+        CoinLogManager.Instance.Reserve(CoinLogManager.Type.Development, amount, String.Empty);
         StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
         UpdateCoin();
     }

@@ -32,12 +32,12 @@ public class ScoreCellManager : CellManagerAbstract
 			// colour from SetCell instead.
 			for (int row = 0; row < 11; row++)
 			{
-				Color color0 = GetCellColor(row);
+				Color rowColor = GetCellColor(row);
 				for (int col = 0; col < 16; col++)
 				{
 					if (null != scoreCells[row, col])
 					{
-						scoreCells[row, col].GetComponent<ScoreCell>().baseColor = color0;
+						scoreCells[row, col].GetComponent<ScoreCell>().baseColor = rowColor;
 					}
 				}
 			}
@@ -58,18 +58,18 @@ public class ScoreCellManager : CellManagerAbstract
 
 	Color GetCellColor(int row)
 	{
-		Color color0 = null != instSelectKeyManager ? instSelectKeyManager.GetInstColor(row) : Color.white;
-		return new Color(color0.r, color0.g, color0.b, this.cellAlpha);
+		Color instColor = null != instSelectKeyManager ? instSelectKeyManager.GetInstColor(row) : Color.white;
+		return new Color(instColor.r, instColor.g, instColor.b, this.cellAlpha);
 	}
 
 	void InitCells()
 	{
 		for (int row = 0; row < 11; row++)
 		{
-			Color color0 = GetCellColor(row);
+			Color rowColor = GetCellColor(row);
 			for (int col = 0; col < 16; col++)
 			{
-				SetCell(row, col, ScoreCell.Types.Base, color0);
+				SetCell(row, col, ScoreCell.Types.Base, rowColor);
 				// Creating and then hiding every cell builds the pool up front, so later SetCell
 				// calls reuse an object instead of instantiating one.
 				RemoveCell(row, col);
@@ -85,7 +85,7 @@ public class ScoreCellManager : CellManagerAbstract
 	{
 		for (int row = 0; row < 11; row++)
 		{
-			Color color0 = GetCellColor(row);
+			Color rowColor = GetCellColor(row);
 			for (int col = 0; col < 16; col++)
 			{
 				if (cells[row, col] == ScoreCell.Types.Null && null != scoreCells[row, col])
@@ -94,7 +94,7 @@ public class ScoreCellManager : CellManagerAbstract
 				}
 				else if (cells[row, col] != ScoreCell.Types.Null)
 				{
-					SetCell(row, col, cells[row, col], color0, needResetEffect);
+					SetCell(row, col, cells[row, col], rowColor, needResetEffect);
 				}
 			}
 		}
@@ -104,7 +104,7 @@ public class ScoreCellManager : CellManagerAbstract
 	{
 		for (int row = 0; row < 11; row++)
 		{
-			Color color0 = GetCellColor(row);
+			Color rowColor = GetCellColor(row);
 			for (int col = 0; col < 16; col++)
 			{
 				if (cells[row, col] == 0 && null != scoreCells[row, col])
@@ -115,7 +115,7 @@ public class ScoreCellManager : CellManagerAbstract
 				{
 					// Ints are cast straight to ScoreCell.Types, so 0 is Null and 1 is Base by
 					// enum order.
-					SetCell(row, col, (ScoreCell.Types)cells[row, col], color0);
+					SetCell(row, col, (ScoreCell.Types)cells[row, col], rowColor);
 				}
 			}
 		}
