@@ -71,7 +71,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
     {
         return () =>
         {
-            UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+            SEManager.Instance.next.Play();
             Debug.Log("SOOMLA/UNITY Wants to buy: " + item.name);
             try
             {
@@ -102,8 +102,8 @@ public class CoinChargePanel : FullScreenPanelAbstract
             catch (Exception e)
             {
                 Debug.Log(e.ToString());
-                SavableSingleton<ErrorLogManager>.Instance.Reserve(e.ToString());
-                StartCoroutine(SavableSingleton<ErrorLogManager>.Instance.SendAllCoroutine());
+                ErrorLogManager.Instance.Reserve(e.ToString());
+                StartCoroutine(ErrorLogManager.Instance.SendAllCoroutine());
                 loadingPanel.FadeOut();
                 message.Show("NEED TO CONNECT NETWORK", () => Hide());
             }
@@ -121,7 +121,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
     /// </summary>
     void OnCloseButtonClick()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+        SEManager.Instance.next.Play();
         Hide();
     }
 
@@ -135,7 +135,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
         for (var i = 0; i < purchaseButtons.Length; i++)
         {
             // ロードしてきた購入情報が無い場合はnullを入れる
-            SettingsManager.PurchaseItem purchaseItem = SavableSingleton<SettingsManager>.Instance.purchaseItems.Count > i ? SavableSingleton<SettingsManager>.Instance.purchaseItems[i] : null;
+            SettingsManager.PurchaseItem purchaseItem = SettingsManager.Instance.purchaseItems.Count > i ? SettingsManager.Instance.purchaseItems[i] : null;
             // 対象のボタンに現在の情報を加える
             purchaseButtons[i].SetPurchaseItem(purchaseItem);
             // クリック時のイベントを登録する
@@ -175,22 +175,22 @@ public class CoinChargePanel : FullScreenPanelAbstract
     IEnumerator ChargeCoroutine(VirtualCurrency virtualCurrency, int balance, int amountAdded)
     {
         loadingPanel.FadeIn();
-        SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.Charge, amountAdded, string.Empty);
+        CoinLogManager.Instance.Reserve(CoinLogManager.Type.Charge, amountAdded, string.Empty);
         yield return StartCoroutine(
-            SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine()
+            CoinLogManager.Instance.SendAllCoroutine()
         );
 
 
-        yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Validate();
+        yield return SaveDataSynchronizer.Instance.Validate();
 
-        if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
+        if (SaveDataSynchronizer.Instance.IsValid)
         {
-            SavableSingleton<SaveDataManager>.Instance.coin += amountAdded;
-            SavableSingleton<SaveDataManager>.Instance.Save();
+            SaveDataManager.Instance.coin += amountAdded;
+            SaveDataManager.Instance.Save();
 
-            yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
+            yield return SaveDataSynchronizer.Instance.Synchronize();
             loadingPanel.FadeOut();
-            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            SEManager.Instance.submit.Play();
             message.Show(string.Format("{0} COINS CHARGED", amountAdded), () =>
             {
                 Hide();
@@ -211,7 +211,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
         foreach (var item in items)
         {
             // 前回の保存情報でストアで取得したIDと同じものを探す
-            var purchaseItem = SavableSingleton<SettingsManager>.Instance.purchaseItems.FirstOrDefault(x => x.productIdForAndroid == item.ProductId);
+            var purchaseItem = SettingsManager.Instance.purchaseItems.FirstOrDefault(x => x.productIdForAndroid == item.ProductId);
             // 対象が無い場合は、次のアイテムへ進む
             if (purchaseItem == null)
                 continue;
@@ -220,7 +220,7 @@ public class CoinChargePanel : FullScreenPanelAbstract
         }
 
         // 変数の内容を更新したので、保存する
-        SavableSingleton<SettingsManager>.Instance.Save();
+        SettingsManager.Instance.Save();
 
         UpdateItemList();
     }
@@ -244,8 +244,8 @@ public class CoinChargePanel : FullScreenPanelAbstract
     void OnUnexpectedStoreError(int errorCode)
     {
         SoomlaUtils.LogError("OnUnexpectedStoreError", "error with code: " + errorCode);
-        SavableSingleton<ErrorLogManager>.Instance.Reserve("SOOMLA OnUnexpectedStoreError with code: " + errorCode);
-        StartCoroutine(SavableSingleton<ErrorLogManager>.Instance.SendAllCoroutine());
+        ErrorLogManager.Instance.Reserve("SOOMLA OnUnexpectedStoreError with code: " + errorCode);
+        StartCoroutine(ErrorLogManager.Instance.SendAllCoroutine());
         loadingPanel.FadeOut();
         message.Show("CHARGE FAILED\nERROR CODE:" + errorCode, () => Hide());
     }

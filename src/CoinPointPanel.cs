@@ -41,7 +41,7 @@ public class CoinPointPanel : MonoBehaviour
 	/// </summary>
 	public IEnumerator ShowCoroutine(int point)
 	{
-		var saveData = SavableSingleton<SaveDataManager>.Instance;
+		var saveData = SaveDataManager.Instance;
 		saveData.coinPoint += point;
 		// Only full sets become coins; the remainder stays for the next clear.
 		int addCoin = saveData.coinPoint / POINTS_PER_COIN;
@@ -52,8 +52,8 @@ public class CoinPointPanel : MonoBehaviour
 		if (addCoin > 0)
 		{
 			// Reserved after the coin change, so the log's balance includes these coins.
-			SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.CoinPointReward, addCoin, StatusHolder.SelectedStageName);
-			StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+			CoinLogManager.Instance.Reserve(CoinLogManager.Type.CoinPointReward, addCoin, StatusHolder.SelectedStageName);
+			StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
 		}
 
 		this.point.text = string.Format("+{0}", point);

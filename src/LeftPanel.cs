@@ -67,7 +67,7 @@ public class LeftPanel : MonoBehaviour {
     /// </summary>
     void OnChageCoinButtonClick ()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+        SEManager.Instance.next.Play();
         coinChargePanel.Show();
     }
 
@@ -85,7 +85,7 @@ public class LeftPanel : MonoBehaviour {
     /// <returns>コルーチン</returns>
     IEnumerator GoToTopCoroutine ()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+        SEManager.Instance.prev.Play();
         yield return new WaitForSeconds(0.3f);
         Application.LoadLevel("S00Top");
     }
@@ -95,7 +95,7 @@ public class LeftPanel : MonoBehaviour {
     /// </summary>
     void OnChargeLifeButtonClick ()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+        SEManager.Instance.next.Play();
         lifeChargePanel.Show();
     }
 
@@ -105,12 +105,12 @@ public class LeftPanel : MonoBehaviour {
     /// <returns>コルーチン</returns>
     IEnumerator SecondTimerCoroutine()
     {
-        SavableSingleton<SaveDataManager>.Instance.UpdateLife();
+        SaveDataManager.Instance.UpdateLife();
         while (true)
         {
-            coin.text = string.Empty + SavableSingleton<SaveDataManager>.Instance.coin;
-            life.text = string.Format("{0}", SavableSingleton<SaveDataManager>.Instance.Life);
-				nextLifeIncreaseTime.text = SavableSingleton<SaveDataManager>.Instance.GetLifeIncreaseTimeToNext();
+            coin.text = string.Empty + SaveDataManager.Instance.coin;
+            life.text = string.Format("{0}", SaveDataManager.Instance.Life);
+				nextLifeIncreaseTime.text = SaveDataManager.Instance.GetLifeIncreaseTimeToNext();
             yield return new WaitForSeconds(0.1f);
         }
     }

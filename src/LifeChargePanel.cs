@@ -74,17 +74,17 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// 更新処理
     /// </summary>
     void Update () {
-        var existRecoverLife = SavableSingleton<SaveDataManager>.Instance.Life < SavableSingleton<SaveDataManager>.Instance.lifeMax;
+        var existRecoverLife = SaveDataManager.Instance.Life < SaveDataManager.Instance.lifeMax;
         recoverLifeInactiveLayer.gameObject.SetActive(!existRecoverLife);
         recoverLifeButton.enabled = existRecoverLife;
     }
 
     public void Show()
     {
-        var existIncreaseLifeMax = SavableSingleton<SaveDataManager>.Instance.lifeMax < Registory.LIFE_MAX_LIMIT;
+        var existIncreaseLifeMax = SaveDataManager.Instance.lifeMax < Registory.LIFE_MAX_LIMIT;
         increaseLifeMaxInactiveLayer.gameObject.SetActive(!existIncreaseLifeMax);
         increaseLifeMaxButton.enabled = existIncreaseLifeMax;
-        increaseLifeMaxButtonLabel.text = existIncreaseLifeMax ? string.Format("INCREASE\nMAX\n{0} to {1}", SavableSingleton<SaveDataManager>.Instance.lifeMax, SavableSingleton<SaveDataManager>.Instance.lifeMax + 1) : "MAXIMUM";
+        increaseLifeMaxButtonLabel.text = existIncreaseLifeMax ? string.Format("INCREASE\nMAX\n{0} to {1}", SaveDataManager.Instance.lifeMax, SaveDataManager.Instance.lifeMax + 1) : "MAXIMUM";
         increaseLifeMaxButtonPrice.text = existIncreaseLifeMax ? string.Format("{0} COINS", Registory.INCREASE_LIFE_MAX_PRICE) : "--";
         base.Show();
     }
@@ -94,7 +94,7 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// </summary>
     void OnCloseButtonClick()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+        SEManager.Instance.prev.Play();
         base.Hide();
     }
 
@@ -103,9 +103,9 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// </summary>
     void OnRecoverLifeButtonClick()
     {
-        if (Registory.RECOVER_LIFE_PRICE > SavableSingleton<SaveDataManager>.Instance.coin)
+        if (Registory.RECOVER_LIFE_PRICE > SaveDataManager.Instance.coin)
         {
-            UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+            SEManager.Instance.prev.Play();
             message.Show("NEED MORE COIN", null);
             Hide();
         }
@@ -122,19 +122,19 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     IEnumerator RecoverLifeCoroutine()
     {
         loadingPanel.FadeIn();
-        yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Validate();
+        yield return SaveDataSynchronizer.Instance.Validate();
 
-        if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
+        if (SaveDataSynchronizer.Instance.IsValid)
         {
-            SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
-            SavableSingleton<SaveDataManager>.Instance.coin -= Registory.RECOVER_LIFE_PRICE;
-            SavableSingleton<SaveDataManager>.Instance.Save();
+            SaveDataManager.Instance.Life = SaveDataManager.Instance.lifeMax;
+            SaveDataManager.Instance.coin -= Registory.RECOVER_LIFE_PRICE;
+            SaveDataManager.Instance.Save();
 
-            yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
-            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.RecoverLife, -Registory.RECOVER_LIFE_PRICE, string.Empty);
-            yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+            yield return SaveDataSynchronizer.Instance.Synchronize();
+            CoinLogManager.Instance.Reserve(CoinLogManager.Type.RecoverLife, -Registory.RECOVER_LIFE_PRICE, string.Empty);
+            yield return StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
             loadingPanel.FadeOut();
-            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            SEManager.Instance.submit.Play();
             message.Show("LIFE RECOVERED", null);
             Hide();
         }
@@ -145,9 +145,9 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     /// </summary>
     void OnIncreaseLifeMaxButtonClick()
     {
-        if (Registory.INCREASE_LIFE_MAX_PRICE > SavableSingleton<SaveDataManager>.Instance.coin)
+        if (Registory.INCREASE_LIFE_MAX_PRICE > SaveDataManager.Instance.coin)
         {
-            UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+            SEManager.Instance.prev.Play();
             message.Show("NEED MORE COIN", null);
             Hide();
         }
@@ -164,20 +164,20 @@ public class LifeChargePanel : FullScreenPanelAbstract {
     IEnumerator IncreaseLifeMaxCoroutine()
     {
         loadingPanel.FadeIn();
-        yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Validate();
+        yield return SaveDataSynchronizer.Instance.Validate();
 
-        if (UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.IsValid)
+        if (SaveDataSynchronizer.Instance.IsValid)
         {
-            SavableSingleton<SaveDataManager>.Instance.lifeMax += 1;
-            SavableSingleton<SaveDataManager>.Instance.Life = SavableSingleton<SaveDataManager>.Instance.lifeMax;
-            SavableSingleton<SaveDataManager>.Instance.coin -= Registory.INCREASE_LIFE_MAX_PRICE;
-            SavableSingleton<SaveDataManager>.Instance.Save();
+            SaveDataManager.Instance.lifeMax += 1;
+            SaveDataManager.Instance.Life = SaveDataManager.Instance.lifeMax;
+            SaveDataManager.Instance.coin -= Registory.INCREASE_LIFE_MAX_PRICE;
+            SaveDataManager.Instance.Save();
 
-            yield return UniqueNameMonoBehaviour<SaveDataSynchronizer>.Instance.Synchronize();
-            SavableSingleton<CoinLogManager>.Instance.Reserve(CoinLogManager.Type.IncreaseLifeMax, -Registory.INCREASE_LIFE_MAX_PRICE, string.Empty);
-            yield return StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+            yield return SaveDataSynchronizer.Instance.Synchronize();
+            CoinLogManager.Instance.Reserve(CoinLogManager.Type.IncreaseLifeMax, -Registory.INCREASE_LIFE_MAX_PRICE, string.Empty);
+            yield return StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
             loadingPanel.FadeOut();
-            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            SEManager.Instance.submit.Play();
             message.Show("LIFE MAX INCREASED", null);
             Hide();
         }

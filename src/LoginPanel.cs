@@ -34,7 +34,7 @@ public class LoginPanel : MonoBehaviour
 		EventDelegate.Add (privacyPolicyButton.onClick, OnPrivacyPolicyButtonClick);
 
 		// ユーザー情報がある場合はすぐに次の段階へすすむ
-		if (Parse.ParseUser.CurrentUser != null && SavableSingleton<SystemDataManager>.Instance.isLogined) {
+		if (Parse.ParseUser.CurrentUser != null && SystemDataManager.Instance.isLogined) {
 			status = LoginStatus.LoginFinished;
 		} else {
 			Show ();
@@ -66,8 +66,8 @@ public class LoginPanel : MonoBehaviour
 		status = LoginStatus.Logout;
 		// Clears the saved flag first so that Start shows the dialog on the next launch even if
 		// the logout is cut short.
-		SavableSingleton<SystemDataManager>.Instance.isLogined = false;
-		SavableSingleton<SystemDataManager>.Instance.Save();
+		SystemDataManager.Instance.isLogined = false;
+		SystemDataManager.Instance.Save();
 		// Repeats logout until the SDK reports no current user, waiting for each request before
 		// trying again.
 		while (Parse.ParseUser.CurrentUser != null) {
@@ -82,7 +82,7 @@ public class LoginPanel : MonoBehaviour
 			while (isRequesting) {yield return new WaitForSeconds(0.1f);}
 		}
 
-		SavableSingleton<SaveDataManager>.Instance.Clear ();
+		SaveDataManager.Instance.Clear ();
 	}
 
 	// ユーザー登録ボタンを押した時の振る舞い
@@ -133,7 +133,7 @@ public class LoginPanel : MonoBehaviour
 	}
 	private void OnPrivacyPolicyButtonClick() {
 		// Japanese system language selects the "jp" file; every other language falls back to "en".
-		webView.Show ("file://" + SavableSingleton<SettingsManager>.Instance.GetPrivacyPolicyFilePath (Application.systemLanguage == SystemLanguage.Japanese ? "jp" : "en"));
+		webView.Show ("file://" + SettingsManager.Instance.GetPrivacyPolicyFilePath (Application.systemLanguage == SystemLanguage.Japanese ? "jp" : "en"));
 	}
 
 	// Parseにログインする
@@ -258,8 +258,8 @@ public class LoginPanel : MonoBehaviour
 		// If LogoutCoroutine ran while the loops were waiting, the status is Logout: it ended above
 		// and the logged-in flag is not restored.
 		if (status != LoginStatus.Logout) {
-			SavableSingleton<SystemDataManager>.Instance.isLogined = true;
-			SavableSingleton<SystemDataManager>.Instance.Save ();
+			SystemDataManager.Instance.isLogined = true;
+			SystemDataManager.Instance.Save ();
 		}
 	}
 

@@ -73,7 +73,7 @@ public class PlayLogManager : SavableSingleton<PlayLogManager> {
 
 
 		public ParseObject ToParseObject () {
-			ParseObject log = new ParseObject (SavableSingleton<PlayLogManager>.Instance.GetTableName ());
+			ParseObject log = new ParseObject (PlayLogManager.Instance.GetTableName ());
 
 			log [LOG_FIELD_STAGE] = stage;
 			log [LOG_FIELD_PLAYER_GUID] = playerGuid;

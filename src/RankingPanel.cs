@@ -68,7 +68,7 @@ public class RankingPanel : FullScreenSlideUpPanelAbstract
         songTitle.text = song.songTitle;
         bpm.text = string.Format("{0}", song.bpm);
         level.text = song.level;
-        StartCoroutine(SavableSingleton<PlayLogManager>.Instance.GetRankingCoroutine(song.stageName, (result, data) =>
+        StartCoroutine(PlayLogManager.Instance.GetRankingCoroutine(song.stageName, (result, data) =>
         {
             loadingPanel.FadeOut();
             if (result)
@@ -91,7 +91,7 @@ public class RankingPanel : FullScreenSlideUpPanelAbstract
 
     protected override void Hide()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+        SEManager.Instance.prev.Play();
         base.Hide();
     }
 

@@ -115,13 +115,13 @@ public class S10Main : MonoBehaviour
             }
             if (!song.isLifeInfinity)
             {
-                life = Math.Min(Math.Max(value, 0), SavableSingleton<SaveDataManager>.Instance.lifeMax);
+                life = Math.Min(Math.Max(value, 0), SaveDataManager.Instance.lifeMax);
                 UpdateLifeLabel();
                 if (life <= 0)
                 {
             		GameOver();
             	}
-                SavableSingleton<SaveDataManager>.Instance.Life = life;
+                SaveDataManager.Instance.Life = life;
             }
         }
     }
@@ -181,7 +181,7 @@ public class S10Main : MonoBehaviour
 			configuration.sampleRate = 44100;
 			AudioSettings.Reset(configuration);
 		}
-		lifeDefault = SavableSingleton<SaveDataManager>.Instance.Life;
+		lifeDefault = SaveDataManager.Instance.Life;
 	}
 
 	private IEnumerator Start()
@@ -191,7 +191,7 @@ public class S10Main : MonoBehaviour
 		if (!SaveDataSynchronizer.Instance.IsValid)	yield break;
 
 		//  song情報の読み込み
-		song = SavableSingleton<SongListManager>.Instance.GetSong(StatusHolder.SelectedStageName, false, StatusHolder.isDevelopmentMode);
+		song = SongListManager.Instance.GetSong(StatusHolder.SelectedStageName, false, StatusHolder.isDevelopmentMode);
 
 		if (song.isTutorial)
 		{
@@ -203,7 +203,7 @@ public class S10Main : MonoBehaviour
 		}
 
 		//  ライフ初期値の読込
-		lifeDefault = SavableSingleton<SaveDataManager>.Instance.Life;
+		lifeDefault = SaveDataManager.Instance.Life;
 
 		//  ライフ無限設定のときは無限ライフアイコンをオンにして、ライフ表示をオフ
 		if (song.isLifeInfinity)
@@ -217,7 +217,7 @@ public class S10Main : MonoBehaviour
 			lifeLabel.gameObject.SetActive(true);
 		}
 
-		Life = SavableSingleton<SaveDataManager>.Instance.Life;
+		Life = SaveDataManager.Instance.Life;
 
 		GC.Collect();
 		GC.WaitForPendingFinalizers();
@@ -287,7 +287,7 @@ public class S10Main : MonoBehaviour
 		var isRequesting = true;
 		var result = false;
 
-		var state = SavableSingleton<SongListManager>.Instance.GetBGMState(song.stageName);
+		var state = SongListManager.Instance.GetBGMState(song.stageName);
 		var assetBundleUrl = state.bgmAssetBundleUrl;
 
 		//  手元に情報がないときはParseから情報を取ってくる
@@ -341,7 +341,7 @@ Debug.Log(fileKey);
 					() => {
 						state.bgmAssetBundleUrl = null;
 						state.bgmVersion = 0;
-						SavableSingleton<SaveDataManager>.Instance.Save();
+						SaveDataManager.Instance.Save();
 						Application.LoadLevel(StatusHolder.backToSceneName);
 					});
 				yield break;
@@ -349,7 +349,7 @@ Debug.Log(fileKey);
 			var file = obj.Get<ParseFile>(fileKey);
 			state.bgmAssetBundleUrl = file.Url.AbsoluteUri;
 			state.bgmVersion = song.bgmVersion;
-			SavableSingleton<SaveDataManager>.Instance.Save();
+			SaveDataManager.Instance.Save();
 			assetBundleUrl = file.Url.AbsoluteUri;
 		}
 
@@ -384,7 +384,7 @@ Debug.Log(fileKey);
 
 			state.bgmAssetBundleUrl = null;
 			state.bgmVersion = 0;
-			SavableSingleton<SaveDataManager>.Instance.Save();
+			SaveDataManager.Instance.Save();
 
 			loadingPanel.FadeOut();
 
@@ -412,7 +412,7 @@ Debug.Log(fileKey);
 
 			state.bgmAssetBundleUrl = null;
 			state.bgmVersion = 0;
-			SavableSingleton<SaveDataManager>.Instance.Save();
+			SaveDataManager.Instance.Save();
 
 			loadingPanel.FadeOut();
 
@@ -433,10 +433,10 @@ Debug.Log(fileKey);
 			ScrollMessageManager.message = "Downloading song for development." + stageName;
 
 			//  スペースの前までを取り出してロード URLにスペースが入ってるとバグるため
-			var wavUrl = SavableSingleton<DevelopmentData>.Instance.url + audioName + ".wav?" + Guid.NewGuid().ToString();
+			var wavUrl = DevelopmentData.Instance.url + audioName + ".wav?" + Guid.NewGuid().ToString();
 			var wavRequest = new WWW(wavUrl);
 
-			var jsonUrl = SavableSingleton<DevelopmentData>.Instance.url + stageName + ".txt?" + Guid.NewGuid().ToString();
+			var jsonUrl = DevelopmentData.Instance.url + stageName + ".txt?" + Guid.NewGuid().ToString();
 			var jsonRequest = new WWW(jsonUrl);
 
 			while (!wavRequest.isDone || !jsonRequest.isDone)
@@ -895,7 +895,7 @@ Debug.Log(fileKey);
 
 	private IEnumerator FinishGame(bool result)
 	{
-		var songState = SavableSingleton<SaveDataManager>.Instance.GetSongState(StatusHolder.SelectedStageName,
+		var songState = SaveDataManager.Instance.GetSongState(StatusHolder.SelectedStageName,
 		                                                                         StatusHolder.isDevelopmentMode);
 		var beforeBestScore = songState.bestScore;
 		var beforeRanking = songState.lastRanking;
@@ -965,12 +965,12 @@ Debug.Log(fileKey);
 						"time", 0.5f));
 
 
-				SavableSingleton<SaveDataManager>.Instance.coin += Registory.MISSION3_REWARD_COIN;
-				SavableSingleton<SaveDataManager>.Instance.Save();
+				SaveDataManager.Instance.coin += Registory.MISSION3_REWARD_COIN;
+				SaveDataManager.Instance.Save();
 
-				SavableSingleton<CoinLogManager>.Instance.Reserve(
+				CoinLogManager.Instance.Reserve(
 					CoinLogManager.Type.Mission3Reward, Registory.MISSION3_REWARD_COIN, song.stageName);
-				StartCoroutine(SavableSingleton<CoinLogManager>.Instance.SendAllCoroutine());
+				StartCoroutine(CoinLogManager.Instance.SendAllCoroutine());
 
 				needToWaitMessageClose = true;
 				SEManager.Instance.getCoin.Play();
@@ -982,7 +982,7 @@ Debug.Log(fileKey);
 				yield return new WaitForSeconds(0.1f);
 			}
 
-			yield return StartCoroutine(coinPointPanel.ShowCoroutine(SavableSingleton<SettingsManager>.Instance.coinPointRate.GetPoint(song, score)));
+			yield return StartCoroutine(coinPointPanel.ShowCoroutine(SettingsManager.Instance.coinPointRate.GetPoint(song, score)));
 		}
 
 		EventDelegate.Add
@@ -997,7 +997,7 @@ Debug.Log(fileKey);
 			() =>  async.allowSceneActivation = true
 		);
 
-		SavableSingleton<SaveDataManager>.Instance.Save();
+		SaveDataManager.Instance.Save();
 
 		//  ログを溜める
 		var log = new PlayLogManager.PlayLog();
@@ -1021,10 +1021,10 @@ Debug.Log(fileKey);
 		log.comboMax = comboMax;
 		log.stageFinishedAt = DateTime.UtcNow;
 
-		SavableSingleton<PlayLogManager>.Instance.Reserve(log);
+		PlayLogManager.Instance.Reserve(log);
 
 		//  溜めたログをサーバーに送信する
-		yield return StartCoroutine(SavableSingleton<PlayLogManager>.Instance.SendAllCoroutine());
+		yield return StartCoroutine(PlayLogManager.Instance.SendAllCoroutine());
 
 		if (result && !song.isTutorial)
 		{
@@ -1033,7 +1033,7 @@ Debug.Log(fileKey);
 			yield return SaveDataSynchronizer.Instance.Validate();
 			if (SaveDataSynchronizer.Instance.IsValid)
 			{
-				SavableSingleton<SaveDataManager>.Instance.UpdateSongState();
+				SaveDataManager.Instance.UpdateSongState();
 				yield return SaveDataSynchronizer.Instance.Synchronize();
 
 				stageClearPanel.retryButton.gameObject.SetActive(true);

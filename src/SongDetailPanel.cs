@@ -98,7 +98,7 @@ public class SongDetailPanel : MonoBehaviour
     {
         this.song = song;
 
-        state = SavableSingleton<SaveDataManager>.Instance.GetSongState(song.stageName);
+        state = SaveDataManager.Instance.GetSongState(song.stageName);
         stageNo.text = string.Format("{0:00}", song.songNo);
         songTitle.text = song.songTitle;
 
@@ -137,7 +137,7 @@ public class SongDetailPanel : MonoBehaviour
 
     public void Hide ()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+        SEManager.Instance.prev.Play();
         iTween.MoveTo(this.gameObject, iTween.Hash(
             "x", Screen.width,
             "isLocal", true,
@@ -152,7 +152,7 @@ public class SongDetailPanel : MonoBehaviour
     /// </summary>
     void OnRankingButtonClick()
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+        SEManager.Instance.next.Play();
         rankingPanel.Show(song);
     }
 
@@ -170,10 +170,10 @@ public class SongDetailPanel : MonoBehaviour
     /// <returns>コルーチン</returns>
     IEnumerator GameStartCoroutine()
     {
-        if (0 < SavableSingleton<SaveDataManager>.Instance.life || song.isLifeInfinity)
+        if (0 < SaveDataManager.Instance.life || song.isLifeInfinity)
         {
             GameObject.Find("BGM").GetComponent<AudioSource>().Stop();
-            UniqueNameMonoBehaviour<SEManager>.Instance.submit.Play();
+            SEManager.Instance.submit.Play();
             StatusHolder.SelectedStageName = song.stageName;
             gameStartButton.GetComponent<GameStartButton>().OutlineGone();
             yield return new WaitForSeconds(1f);
@@ -181,7 +181,7 @@ public class SongDetailPanel : MonoBehaviour
         }
         else
         {
-            UniqueNameMonoBehaviour<SEManager>.Instance.prev.Play();
+            SEManager.Instance.prev.Play();
             message.Show("NO LIFE", null);
         }
     }

@@ -39,13 +39,13 @@ public class SongList : MonoBehaviour
 
         // 前回のスクロール位置に戻す
         var pos = scrollView.transform.localPosition;
-        scrollView.transform.localPosition = new Vector3(pos.x, SavableSingleton<SaveDataManager>.Instance.lastSongListScrollViewOffsetY, pos.z);
+        scrollView.transform.localPosition = new Vector3(pos.x, SaveDataManager.Instance.lastSongListScrollViewOffsetY, pos.z);
     }
 
     void Update()
     {
         // Kept every frame, so the position is there when the scene is left by any way.
-        SavableSingleton<SaveDataManager>.Instance.lastSongListScrollViewOffsetY = scrollView.transform.localPosition.y;
+        SaveDataManager.Instance.lastSongListScrollViewOffsetY = scrollView.transform.localPosition.y;
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ public class SongList : MonoBehaviour
     /// </summary>
     public void OnSongSelected(SongListManager.Song song)
     {
-        UniqueNameMonoBehaviour<SEManager>.Instance.next.Play();
+        SEManager.Instance.next.Play();
         songDetailPanel.SetSong(song);
     }
 }

@@ -35,7 +35,7 @@ public class SongListCell : MonoBehaviour
         songNo.text = string.Format("{0:00}", song.songNo);
         songTitle.text = song.songTitle;
 
-        var isOpened = SavableSingleton<SaveDataManager>.Instance.GetSongState(song.stageName).isOpened;
+        var isOpened = SaveDataManager.Instance.GetSongState(song.stageName).isOpened;
         lockIcon.SetActive(!isOpened);
         button.enabled = isOpened;
         if (isOpened)

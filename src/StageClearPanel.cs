@@ -133,7 +133,7 @@ public class StageClearPanel : MonoBehaviour
 		// A listener is added on every call, so calling SetRank twice shares twice per click.
 		EventDelegate.Add(shareButton.onClick, delegate
 		{
-			string message = Application.systemLanguage == SystemLanguage.Japanese ? SavableSingleton<SettingsManager>.Instance.shareMessageJP : SavableSingleton<SettingsManager>.Instance.shareMessageEN;
+			string message = Application.systemLanguage == SystemLanguage.Japanese ? SettingsManager.Instance.shareMessageJP : SettingsManager.Instance.shareMessageEN;
 			// The share text is built at click time from whatever the labels show then.
 			string shareMessage = message.Replace("{songTitle}", songTitle.text).Replace("{score}", bestScore.text).Replace("{rank}", rank.text);
 			try

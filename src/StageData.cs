@@ -70,7 +70,7 @@ public class StageData
 		}
 		catch (Exception ex)
 		{
-			SavableSingleton<ErrorLogManager>.Instance.Reserve(ex.ToString());
+			ErrorLogManager.Instance.Reserve(ex.ToString());
 		}
 	}
 
